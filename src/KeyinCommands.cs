@@ -272,8 +272,7 @@ namespace milavan.BIMDesign.Electric
         }
 
         /// <summary>
-        /// After the checks this entry installs no command, so on a valid 3D model it finishes
-        /// without doing anything else.
+        /// After the checks this entry installs the station-cable command on a valid 3D model.
         /// </summary>
         public static void PlaceESPStationCableCMD(string unparsed)
         {
@@ -288,6 +287,7 @@ namespace milavan.BIMDesign.Electric
                     MessageBox.Show("请先激活三维模型在进行操作");
                     return;
                 }
+                (new PlaceESPStationCableCommand()).Install();
             }
         }
     }

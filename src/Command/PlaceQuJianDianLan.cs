@@ -729,6 +729,13 @@ namespace milavan.BIMDesign.Electric.Command
             return boxs.Find((x) => { if (x.Name == box_no) return true; return false; });
 
         }
+        /// <summary>
+        /// 设备单元的原点（世界坐标）
+        /// </summary>
+        private DPoint3d GetOri(Element element)
+        {
+            return element.Origin;
+        }
         #endregion
         //一条完整的电缆
         public class DLDianLan
