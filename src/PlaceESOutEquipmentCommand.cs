@@ -136,7 +136,7 @@ namespace milavan.BIMDesign.Electric
                     // Earlier objects are found by the code they were tagged with when placed.
                     // Each equipment record's code picks up the "室外设备" items, and only the first
                     // match per code is taken.
-                    ElectricPrjItemType pType = items.Find(x => x.Code == equipmentModelItem.EquipmentCode);
+                    ElectricPrjItemType pType = items.Find(x => x.Code == equipmentModelItem.EquipmentCode && x.Classification == "室外设备");
                     if (pType != null)
                     {
                         itemtypeElements.Add(pType.ItemTypeElement);

@@ -1,0 +1,88 @@
+// The substation key-ins of a 站后 rail point: outdoor equipment and site, indoor cabinets, ditches and cables.
+using System.Linq;
+using Bentley.GeometryNET;
+using KSJ.SDK.MstnNet;
+using Xunit;
+
+namespace milavan.BIMDesign.Electric.Tests
+{
+    public class SubstationTests
+    {
+        const string Lib = @"电力\设备.dgnlib\";
+
+        /// <summary>Substation ES1: transformer T1 on one base with support and clamps, T2 on three bases, building C1, a 40 x 30 fence with a gate.</summary>
+        static Host Substation()
+        {
+            var host = new Host();
+            host.Add("es_equipment", new { EquipmentId = "ID-T1", EquipmentCode = "T1", BaseType = Lib + "基础", BaseNum = 1, SupportFrameType = Lib + "支架", EquipmentType = Lib + "变压器", ClampType1 = Lib + "金具", ClampType2 = Lib + "金具", EquipmentCoordinateX = 10.0, EquipmentCoordinateY = 20.0, OffsetX = 1.0, OffsetY = 0.0, Width = 0.0, Rotation = 90.0, ESstationCode = "ES1" });
+            host.Add("es_equipment", new { EquipmentId = "ID-T2", EquipmentCode = "T2", BaseType = Lib + "基础", BaseNum = 3, SupportFrameType = "", EquipmentType = Lib + "变压器", ClampType1 = "", ClampType2 = "", EquipmentCoordinateX = 20.0, EquipmentCoordinateY = 20.0, OffsetX = 0.0, OffsetY = 0.0, Width = 3.0, Rotation = 0.0, ESstationCode = "ES1" });
+            host.Add("es_equipment", new { EquipmentId = "ID-C1", EquipmentCode = "C1", BaseType = "", BaseNum = 1, SupportFrameType = "", EquipmentType = Lib + "集装箱", ClampType1 = "", ClampType2 = "", EquipmentCoordinateX = 30.0, EquipmentCoordinateY = 5.0, OffsetX = 0.0, OffsetY = 0.0, Width = 0.0, Rotation = 0.0, ESstationCode = "ES1" });
+            string[] corners = { "0,0", "40,0", "40,30", "0,30" };
+            for (int i = 0; i < corners.Length; i++)
+            {
+                var xy = corners[i].Split(',').Select(double.Parse).ToArray();
+                host.Add("es_site", new { FenceId = "F" + (i + 1), FenceCode = (i + 1).ToString(), Name = "围墙", FenceCoordinateX = xy[0], FenceCoordinateY = xy[1], Hight = 2.5, Width = 0.0, DoorType = "", ESstationCode = "ES1" });
+            }
+            host.Add("es_indoor", new { CabinetNo = "G1", CabinetName = "1AH-进线/2AH-出线", CabinetType = Lib + "机柜", EquipmentCode = "C1", RoomName = "配电室", CabinetX = 2.0, CabinetY = 3.0, InstallH = 0.3, InstallAngle = 90.0, CabinetCopyNum = 2, CabinetCopyDirection = 90.0, CabinetCopyDistance = 0.8, ESstationCode = "ES1" });
+            host.Add("es_indoor", new { CabinetNo = "G2", CabinetName = "备用", CabinetType = Lib + "机柜", EquipmentCode = "C1", RoomName = "配电室", CabinetX = 5.0, CabinetY = 0.0, InstallH = 0.0, InstallAngle = 0.0, CabinetCopyNum = 1, CabinetCopyDirection = 0.0, CabinetCopyDistance = 0.0, ESstationCode = "ES1" });
+            host.Add("es_site", new { FenceId = "G", FenceCode = "9", Name = "大门", FenceCoordinateX = 20.0, FenceCoordinateY = 0.0, Hight = 2.5, Width = 4.0, DoorType = "", ESstationCode = "ES1" });
+            return host;
+        }
+
+        static void AssertPoint(double x, double y, double z, DPoint3d p)
+        {
+            Assert.Equal(x, p.X, 6);
+            Assert.Equal(y, p.Y, 6);
+            Assert.Equal(z, p.Z, 6);
+        }
+
+        [Fact]
+        public void PlaceESOutEquipmentPlacesEquipmentAndSiteAndReplacesThemOnRerun()
+        {
+            var host = Substation().Start();
+            host.Keyin("EBDElectricCmd PlaceESOutEquipment");
+            Assert.Empty(host.Messages);
+
+            var t1 = host.Tagged("ElectricPrjItemType", "Code", "T1");
+            Assert.Equal(new[] { "基础", "架构", "室外设备" }, t1.Select(e => Host.Prop(e, "Classification")));
+            AssertPoint(11, 20, 2.5, t1[2].Origin);
+            AssertPoint(12.5, 20, 3, MSUtil.GetBasePointOfCellByCellName(t1[2], "CP0"));
+            AssertPoint(10.7, 20.5, 3.7, host.Tagged("ElectricPrjItemType", "Id", "ID-T1金具A-1").Single().Origin);
+            Assert.Equal(new[] { 18.5, 20, 21.5 }, new[] { "T2-1", "T2-2", "T2-3" }.Select(c => host.Tagged("ElectricPrjItemType", "Code", c).Single().Origin.X));
+
+            Assert.Equal("21.7", Host.Prop(host.Tagged("ElectricPrjItemType", "Code", "1").Single(), "ESNum"));
+            Assert.Equal("18.1", Host.Prop(host.Tagged("ElectricPrjItemType", "Code", "2").Single(), "ESNum"));
+            Assert.Equal(4.4, host.Tagged("ElectricPrjItemType", "Code", "9").Single().Volume, 6);
+            var slab = host.Tagged("ElectricPrjItemType", "Code", "基础-1").Single();
+            Assert.Equal("6912.7", Host.Prop(slab, "ESNum"));
+            Assert.Equal("变电所场地", slab.Level);
+            Assert.Equal(180 + 150 + 201 + 150, host.Elements.Single(e => e.Name == "glcs").Children.Count);
+
+            host.Keyin("EBDElectricCmd PlaceESOutEquipment");
+            Assert.Single(host.Tagged("ElectricPrjItemType", "Code", "基础-1"));
+            Assert.Single(host.Tagged("ElectricPrjItemType", "Code", "1"));
+            Assert.Single(host.Tagged("ElectricPrjItemType", "Classification", "室外设备").Where(e => Host.Prop(e, "Code") == "T1"));
+        }
+    
+        [Fact]
+        public void PlaceESInEquipmentPlacesCabinetCopiesInTheBuildingRoomWithLabels()
+        {
+            var host = Substation().Start();
+            host.Keyin("EBDElectricCmd PlaceESOutEquipment");
+            host.Keyin("EBDElectricCmd PlaceESInEquipment");
+            Assert.Empty(host.Messages);
+
+            var cabinets = host.Tagged("ElectricPrjItemType", "Classification", "室内机柜");
+            Assert.Equal(new[] { "C1-G1-室内机柜1", "C1-G1-室内机柜2", "C1-G2-室内机柜1" }, cabinets.Select(e => Host.Prop(e, "Id")));
+            Assert.Equal(new[] { "1AH-进线", "2AH-出线", "G2" }, cabinets.Select(e => Host.Prop(e, "Code")));
+            Assert.Equal(new[] { "1AH", "2AH", "备用" }, cabinets.Select(e => Host.Prop(e, "Name")));
+            AssertPoint(34, 9, 0.6, cabinets[0].Origin);
+            AssertPoint(34, 9.8, 0.6, cabinets[1].Origin);
+            AssertPoint(37, 6, 0.3, cabinets[2].Origin);
+            var labels = host.Elements.Where(e => e.Kind == "text").ToList();
+            Assert.Equal(new[] { "1AH-进线", "2AH-出线", "备用" }, labels.Select(e => e.Text));
+            AssertPoint(34.3, 8.6, 2.9, labels[0].Origin);
+            Assert.Equal("机柜名称", labels[0].Name);
+        }
+    }
+}
