@@ -687,6 +687,7 @@ namespace milavan.BIMDesign.Electric
                     Element groundElement = KSJApplication.SweepProfileAlongPath3(shapeGround, elementGround); //沟槽切割线
                     if (groundElement != null)
                     {
+                        groundElement.AddToModel();
                         LevelHandle level = LevelUtil.FindLevelByName("变电所电缆沟");
                         if (level != null)
                             KSJElementUtil.SetLevelToElement(level, groundElement);

@@ -25,6 +25,14 @@ namespace milavan.BIMDesign.Electric.Tests
             }
             host.Add("es_indoor", new { CabinetNo = "G1", CabinetName = "1AH-进线/2AH-出线", CabinetType = Lib + "机柜", EquipmentCode = "C1", RoomName = "配电室", CabinetX = 2.0, CabinetY = 3.0, InstallH = 0.3, InstallAngle = 90.0, CabinetCopyNum = 2, CabinetCopyDirection = 90.0, CabinetCopyDistance = 0.8, ESstationCode = "ES1" });
             host.Add("es_indoor", new { CabinetNo = "G2", CabinetName = "备用", CabinetType = Lib + "机柜", EquipmentCode = "C1", RoomName = "配电室", CabinetX = 5.0, CabinetY = 0.0, InstallH = 0.0, InstallAngle = 0.0, CabinetCopyNum = 1, CabinetCopyDirection = 0.0, CabinetCopyDistance = 0.0, ESstationCode = "ES1" });
+            host.Add("distribute_station_ditch_type", new { ditch_type_no = 1, inside_width = 0.6, wall_height = 0.8, baseboard_thickness = 0.1, cover_base_height = 0.1, cover_thickness = 0.08 });
+            host.Add("es_ditch", new { DitchNameNo = "D1", DitchTypeNo = 1, DitchRoom = "", DitchIntersected = "", RackTypeLeft = Lib + "沟支架", RackStartLeft = 0.5, RackDistLeft = 1.0, InstallHeightLeft = 0.4, RackTypeRight = "", RackStartRight = 0.0, RackDistRight = 0.0, install_height_right = 0.0, ESstationCode = "ES1" });
+            string[] nodes = { "D1-1-1,5,10,1", "D1-1-2,9,10,0", "D1-2-1,5,9.4,0", "D1-2-2,9,9.4,2" };
+            foreach (var node in nodes.Select(n => n.Split(',')))
+                host.Add("es_ditch_node", new { NodeNo = node[0], DitchNameNo = "D1", BeginEnd = int.Parse(node[3]), MidX = double.Parse(node[1]), MidY = double.Parse(node[2]), OffsetX = 0.0, OffsetY = 0.0, SideType = 0, radius = 0.0, ESstationCode = "ES1" });
+            string[] cable = { "1,T1,1,1,0,0", "2,D1-L-2,3,1,1,1", "3,T2,1,2,0,0" };
+            foreach (var node in cable.Select(n => n.Split(',')))
+                host.Add("es_cable", new { CableNo = "K1", NodeNo = int.Parse(node[0]), CableCode = "YJV-1", NodeName = node[1], NodeType = 1, node_type = int.Parse(node[2]), NodeDirection = int.Parse(node[5]), Order = int.Parse(node[3]), Layer = int.Parse(node[4]), CableDiameter = 50.0, Angle = 0.0, Direction = 0, IsSpline = 0, ESstationCode = "ES1" });
             host.Add("es_site", new { FenceId = "G", FenceCode = "9", Name = "大门", FenceCoordinateX = 20.0, FenceCoordinateY = 0.0, Hight = 2.5, Width = 4.0, DoorType = "", ESstationCode = "ES1" });
             return host;
         }
@@ -83,6 +91,49 @@ namespace milavan.BIMDesign.Electric.Tests
             Assert.Equal(new[] { "1AH-进线", "2AH-出线", "备用" }, labels.Select(e => e.Text));
             AssertPoint(34.3, 8.6, 2.9, labels[0].Origin);
             Assert.Equal("机柜名称", labels[0].Name);
+        }
+    
+        [Fact]
+        public void PlaceESDitchPlacesTheDitchAndCutsItFromTheSlab()
+        {
+            var host = Substation().Start();
+            host.Keyin("EBDElectricCmd PlaceESOutEquipment");
+            double slab = host.Tagged("ElectricPrjItemType", "Code", "基础-1").Single().Volume;
+            host.Keyin("EBDElectricCmd PlaceESDitch");
+            Assert.Empty(host.Messages);
+
+            var ground = host.Tagged("ElectricPrjItemType", "Code", "D1").Single();
+            Assert.Equal(new[] { "ES1-D1-电缆沟", "1.920", "变电所电缆沟" }, new[] { Host.Prop(ground, "Id"), Host.Prop(ground, "ESNum"), ground.Level });
+            var walls = host.Elements.Where(e => e.Kind == "solid" && e.Level == "变电所电缆沟" && e.Instances.Count == 0).Select(e => e.Volume).ToList();
+            Assert.Equal(new[] { 0.416, 0.103824, 0.103824, 0.384, 0.048, 0.384, 0.048 }, walls.Select(v => System.Math.Round(v, 6)));
+            var racks = host.Tagged("ElectricPrjItemType", "Classification", "电缆");
+            Assert.Equal(new[] { "D1-L-1", "D1-L-2", "D1-L-3", "D1-L-4" }, racks.Select(e => Host.Prop(e, "Code")));
+            AssertPoint(7.5, 10, -0.4, racks[2].Origin);
+            Assert.Equal("变电所电缆沟支架", racks[2].Level);
+            var cut = host.Tagged("ElectricPrjItemType", "Code", "基础-1").Single();
+            Assert.Equal(slab - 2 * 0.103824 - 2 * 0.384 - 1.92, cut.Volume, 6);
+            Assert.Equal(cut.Volume.ToString("f3"), Host.Prop(cut, "ESNum"));
+        }
+    
+        [Fact]
+        public void PlaceESCableSweepsOneCableThroughItsNodesPortsWithItsLengthInMetres()
+        {
+            var host = Substation().Start();
+            host.Keyin("EBDElectricCmd PlaceESOutEquipment");
+            host.Keyin("EBDElectricCmd PlaceESDitch");
+            host.Keyin("EBDElectricCmd PlaceESCable");
+            Assert.Empty(host.Messages);
+
+            var cable = host.Tagged("SSSEquipmentItemType", "Name", "K1").Single();
+            Assert.Equal(new[] { "YJV-1-K1", "电缆", "YJV-1", "米" }, new[] { "Id", "Classification", "Code", "SSSUnit" }.Select(p => Host.Prop(cable, p)));
+            // From T1's port CP1 to the rack's CP1-L, stacked 0.03 toward the rack's CP0, then to T2's port CP2.
+            DPoint3d t1 = new DPoint3d(12, 20.2, 3), rack = new DPoint3d(6.17, 10, -0.4), t2 = new DPoint3d(20.4, 19, 0.5);
+            Assert.Equal((t1.Distance(rack) + rack.Distance(t2)).ToString("F3"), Host.Prop(cable, "SSSNum"));
+            var path = cable.Children[1].CurvePoints();
+            AssertPoint(12, 20.2, 3.025, path[0]);
+            AssertPoint(6.17, 10, -0.375, path[1]);
+            AssertPoint(20.4, 19, 0.525, path.Last());
+            Assert.Equal(5, cable.Weight);
         }
     }
 }
