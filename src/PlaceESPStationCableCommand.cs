@@ -195,8 +195,8 @@ namespace milavan.BIMDesign.Electric
                         if (firstele != null && secondle != null)
                         {
                             string iCellStr = string.Empty, jCellStr = string.Empty;
-                            // On the first record only the connection cell name is chosen and no
-                            // segment is drawn; every segment comes from the else branch below.
+                            // On the first record the start port is chosen on the equipment; every
+                            // record's segment ends on the port of its cable layer.
                             if (i == 0)
                             {
                                 jCellStr = "CP" + model1.cable_order;
@@ -205,9 +205,8 @@ namespace milavan.BIMDesign.Electric
                                     jCellStr = "CP" + model1.cable_layer;
                                 }
                             }
-                            else
+                            iCellStr = "CP" + model1.cable_layer;
                             {
-                                jCellStr = "CP" + model1.cable_layer;
                                 var p1 = DPoint3d.Zero; var p4 = DPoint3d.Zero;
                                 var p2 = DPoint3d.Zero; var p3 = DPoint3d.Zero;
                                 if (i == 0)
@@ -263,9 +262,10 @@ namespace milavan.BIMDesign.Electric
                             }
 
                             KSJProgressBar.UpdateProgressBar(num, model1.cable_no);
+                            prevelenet = secondle;
                         }
-                        // This block runs once per record, not once per cable, so the profile,
-                        // path and sweep are rebuilt and added on every pass of the loop.
+                    }
+                        // After the last record the profile is swept once along the whole path.
                         DVector3d v3 = baseStart3 - startToEndCenter;
                         v3.NormalizeInPlace();
                         DVector3d v4 = v3.Rotate90CCWXY();
@@ -308,7 +308,6 @@ namespace milavan.BIMDesign.Electric
                                     model.Power_Station_Cable.Update();
                                 }
                         }
-                    }
                     // The progress bar closes after every cable that is drawn, but it was started
                     // only once, before the loop.
                     KSJProgressBar.EndProgressBar();

@@ -27,6 +27,9 @@ namespace milavan.BIMDesign.Electric.Tests
             host.Add("power_section_equipment", new { equipment_code = "B2", equipment_no = "箱2", route_name = "R1", equipment_station = "K0+600", offset_distance = 3.0, altitude = 50.0, relative_altitude = 0.0, angle_with_route = 0.0, base_model = "", equipment_model = Lib + "区间箱", rail_point_code = "RP2" });
             host.Add("power_section_cable", new { cable_no = "L1", route_name = "R1", equipment_no = "箱1", node_station = "K0+300", left_right = 0, ditch_type = 2, rail_point_code = "RP2" });
             host.Add("power_section_cable", new { cable_no = "L1", route_name = "R1", equipment_no = "箱2", node_station = "K0+600", left_right = 0, rail_point_code = "RP2" });
+            string[] nodes = { "1,P3,箱1", "2,,箱2", "3,P2," };
+            foreach (var node in nodes.Select(n => n.Split(',')))
+                host.Add("power_station_cable", new { cable_no = "S1", node_no = int.Parse(node[0]), cable_code = "YJV-S1", equipment_code = node[1], ditch_code = node[2], cable_side = 0, cable_order = 1, cable_layer = 1, node_type = 1, is_modified = 0, rail_point_code = "RP2" });
             host.Add("tunnel", new { tunnel_code = "TN1", tunnel_name = "一号隧道", route_code = "RC1", rail_point_code = "RP2" });
             host.Add("tunnel_equipment", new { Station = "K0+400", LeftRight = 2, InsideDepth = 1.1, InstHeight = 500.0, EquipmentRotation = 0.0, BaseModelType = Lib + "区间基础", EQModelType = Lib + "区间箱", tunnel_code = "TN1" });
             host.Add("tunnel_equipment", new { Station = "K0+450", LeftRight = 1, InsideDepth = 1.1, InstHeight = 1000.0, EquipmentRotation = 90.0, BaseModelType = "", EQModelType = Lib + "区间箱", tunnel_code = "TN1" });
@@ -129,6 +132,25 @@ namespace milavan.BIMDesign.Electric.Tests
             AssertPoint(400, -8, 15, cells[1].Origin);
             AssertPoint(450, 8, 15.5, cells[2].Origin);
             Assert.Equal(1, cells[2].Matrix.Column(0).Y, 9);
+        }
+    
+        [Fact]
+        public void PlaceESPStationCableRunsFromTheEquipmentThroughItsNodesWithItsLength()
+        {
+            var host = Station();
+            host.Keyin("EBDElectricCmd PlaceESPowerStationEM");
+            host.Keyin("EBDElectricCmd PlaceESQuJianShebei");
+            host.Keyin("EBDElectricCmd PlaceESPStationCable");
+            Assert.Empty(host.Messages);
+            var cable = host.Tagged("SSSEquipmentItemType", "Name", "S1").Single();
+            Assert.Equal(new[] { "YJV-S1-S1", "YJV-S1", "米" }, new[] { "Id", "Code", "SSSUnit" }.Select(p => Host.Prop(cable, p)));
+            // From P3's port CP1 to the CP1 ports of the boxes 箱1 and 箱2.
+            DPoint3d p3 = new DPoint3d(101, 8.2, 10.5), box1 = new DPoint3d(299.8, -3, 14), box2 = new DPoint3d(600, -2.8, 50.2);
+            Assert.Equal((p3.Distance(box1) + box1.Distance(box2)).ToString("F3"), Host.Prop(cable, "SSSNum"));
+            var path = cable.Children[1].CurvePoints();
+            Assert.Equal(3, path.Count);
+            AssertPoint(101, 8.2, 10.506, path[0]);
+            AssertPoint(600, -2.8, 50.206, path[2]);
         }
     }
 }
