@@ -59,7 +59,7 @@ namespace milavan.BIMDesign.Electric.Tests
             return this;
         }
 
-        /// <summary>Types the key-in; message boxes it shows are answered OK and their texts kept in Messages, other dialogs go to answer.</summary>
+        /// <summary>Types the key-in; message boxes it shows are answered OK and kept in Messages ("caption: text"), other dialogs go to answer.</summary>
         public void Keyin(string keyin, Action<Form> answer = null)
         {
             var seen = new HashSet<Form>();
@@ -70,7 +70,7 @@ namespace milavan.BIMDesign.Electric.Tests
                     FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
                     if (text != null)
                     {
-                        Messages.Add((string)text.GetValue(form));
+                        Messages.Add((form.Text.Length > 0 ? form.Text + ": " : "") + text.GetValue(form));
                         form.DialogResult = DialogResult.OK;
                     }
                     else if (answer != null)

@@ -10,7 +10,7 @@ namespace milavan.BIMDesign.Electric.Tests
         const string Lib = @"电力\设备.dgnlib\";
 
         /// <summary>Rail point RP2 on main lines R1 and R2 and side line R3, with its records.</summary>
-        static Host Station()
+        internal static Host Station()
         {
             var host = new Host("RP2");
             host.Add("route", new { route_code = "RC1", route_name = "R1", is_main = 1, project_code = "P1", rail_point_code = "RP2" });
@@ -33,7 +33,7 @@ namespace milavan.BIMDesign.Electric.Tests
             host.Add("tunnel", new { tunnel_code = "TN1", tunnel_name = "一号隧道", route_code = "RC1", rail_point_code = "RP2" });
             host.Add("tunnel_equipment", new { Station = "K0+400", LeftRight = 2, InsideDepth = 1.1, InstHeight = 500.0, EquipmentRotation = 0.0, BaseModelType = Lib + "区间基础", EQModelType = Lib + "区间箱", tunnel_code = "TN1" });
             host.Add("tunnel_equipment", new { Station = "K0+450", LeftRight = 1, InsideDepth = 1.1, InstHeight = 1000.0, EquipmentRotation = 90.0, BaseModelType = "", EQModelType = Lib + "区间箱", tunnel_code = "TN1" });
-            return host.Start();
+            return host;
         }
 
         static void AssertPoint(double x, double y, double z, DPoint3d p)
@@ -46,7 +46,7 @@ namespace milavan.BIMDesign.Electric.Tests
         [Fact]
         public void PlaceESPowerStationEMPlacesEquipmentAtStationAndOffset()
         {
-            var host = Station();
+            var host = Station().Start();
             host.Keyin("EBDElectricCmd PlaceESPowerStationEM");
             Assert.Empty(host.Messages);
             var equipment = host.Tagged("ElectricPrjItemType", "Classification", "设备");
@@ -63,7 +63,7 @@ namespace milavan.BIMDesign.Electric.Tests
         [Fact]
         public void PlaceESPStationDitchPlacesDitchesAndDuctsBetweenTheirEquipment()
         {
-            var host = Station();
+            var host = Station().Start();
             host.Keyin("EBDElectricCmd PlaceESPStationDitch");
             Assert.Empty(host.Messages);
 
@@ -86,7 +86,7 @@ namespace milavan.BIMDesign.Electric.Tests
         [Fact]
         public void PlaceESQuJianShebeiPlacesSectionEquipmentOnItsBaseAtStationOffsetAndAltitude()
         {
-            var host = Station();
+            var host = Station().Start();
             host.Keyin("EBDElectricCmd PlaceESQuJianShebei");
             Assert.Empty(host.Messages);
             var b1 = host.Tagged("ElectricPrjItemType", "Code", "B1");
@@ -102,7 +102,7 @@ namespace milavan.BIMDesign.Electric.Tests
         [Fact]
         public void PlaceTXDianLanRunsTheSectionCableAlongTheFeatureLineWithItsDuct()
         {
-            var host = Station();
+            var host = Station().Start();
             host.Keyin("EBDElectricCmd PlaceESQuJianShebei");
             host.Keyin("EBDElectricCmd PlaceTXDianLan");
             Assert.Empty(host.Messages);
@@ -122,7 +122,7 @@ namespace milavan.BIMDesign.Electric.Tests
         [Fact]
         public void PlaceESTunnelEQPlacesEquipmentBesideTheTunnel()
         {
-            var host = Station();
+            var host = Station().Start();
             host.Keyin("EBDElectricCmd PlaceESTunnelEQ");
             Assert.Empty(host.Messages);
             var cells = host.Elements.Where(e => e.Kind == "cell").ToList();
@@ -137,7 +137,7 @@ namespace milavan.BIMDesign.Electric.Tests
         [Fact]
         public void PlaceESPStationCableRunsFromTheEquipmentThroughItsNodesWithItsLength()
         {
-            var host = Station();
+            var host = Station().Start();
             host.Keyin("EBDElectricCmd PlaceESPowerStationEM");
             host.Keyin("EBDElectricCmd PlaceESQuJianShebei");
             host.Keyin("EBDElectricCmd PlaceESPStationCable");

@@ -38,7 +38,10 @@ namespace Bentley
 
         public static string Describe(Element e)
         {
-            var points = e.Kind == "solid" && e.Children.Count > 0 ? e.Children[0].CurvePoints() : e.CurvePoints();
+            var profile = e;
+            while (profile.Kind == "solid" && profile.Children.Count > 0)
+                profile = profile.Children[0];
+            var points = profile.CurvePoints();
             var origin = e.Kind == "cell" || e.Kind == "text" || points.Count == 0 ? e.Origin : points[0];
             string text = e.Kind + (e.Name != null ? " " + e.Name : "") + (e.Text != null ? " \"" + e.Text + "\"" : "")
                 + " level=" + e.Level + " origin=" + origin + (e.Volume != 0 ? " volume=" + e.Volume.ToString("0.###") : "");
