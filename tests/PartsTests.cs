@@ -40,7 +40,7 @@ namespace milavan.BIMDesign.Electric.Tests
             var square = KSJApplication.CreateShapeElement1(new List<DPoint3d> { new DPoint3d(0, 0, 0), new DPoint3d(2, 0, 0), new DPoint3d(2, 3, 0), new DPoint3d(0, 3, 0), new DPoint3d(0, 0, 0) });
             var slanted = KSJApplication.SweepProfileAlongPath3(square, KSJApplication.CreateLineElement2(DPoint3d.Zero, new DPoint3d(4, 0, 3)));
             Assert.Equal(6 * 3, slanted.Volume, 9);
-            var disc = KSJApplication.CreateCircleElement1(DPoint3d.Zero, 0.5, DMatrix3d.FromColumns(DVector3d.UnitY, DVector3d.UnitZ, DVector3d.UnitX), CircleCreationType.Center);
+            var disc = KSJApplication.CreateCircleElement1(DPoint3d.Zero, 0.5, DMatrix3d.FromColumns(new DVector3d(0, 1, 0), DVector3d.UnitZ, DVector3d.UnitX), CircleCreationType.Center);
             var rod = KSJApplication.SweepProfileAlongPath3(disc, KSJApplication.CreateLineElement1(new List<DPoint3d> { DPoint3d.Zero, new DPoint3d(10, 0, 0) }));
             Assert.Equal(System.Math.PI * 0.25 * 10, rod.Volume, 9);
             Assert.Equal(18 + rod.Volume, KSJApplication.SolidUnion(slanted, rod).Volume, 9);

@@ -9,13 +9,7 @@ namespace KSJ.SDK.Command.KSJCommand
     {
         protected KSJGeometryCommand(string commandName)
         {
-            CommandName = commandName;
         }
-
-        public string CommandName { get; private set; }
-
-        /// <summary>Whether the command needs its prerequisites (an active 3D model) before it works.</summary>
-        public bool NeedsPrerequisites { get; private set; }
 
         protected abstract string KeyIn { get; }
 
@@ -39,9 +33,9 @@ namespace KSJ.SDK.Command.KSJCommand
             return OnInstall();
         }
 
+        /// <summary>The key-ins check the project, the file and the 3D model before they install a command.</summary>
         protected void SetPrerequisites(bool needed)
         {
-            NeedsPrerequisites = needed;
         }
 
         public void Exit()

@@ -12,7 +12,6 @@ using Bentley.CifNET.Model;
 using Bentley.DgnPlatformNET;
 using Bentley.DgnPlatformNET.Elements;
 using Bentley.GeometryNET;
-using Bentley.GeometryNET.Structs;
 using Bentley.MstnPlatformNET;
 using KSJ.SDK.DomainModel.Feature;
 using KSJ.SDK.Wrappers.Model;

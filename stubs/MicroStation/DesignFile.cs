@@ -1,5 +1,5 @@
 // Stand-in for the host's design-file format: one plain XML format for design files (.dgn) and cell libraries (.dgnlib), read and saved here.
-// <DgnFile><Model name is3d><Level name/><TextStyle name height/><Alignment name startStation plan="x,y ..." profile="d,z ..."/>
+// <DgnFile><Model name is3d><Level name/><TextStyle name/><Alignment name startStation plan="x,y ..." profile="d,z ..."/>
 // <Corridor name alignment startDistance><FeatureLine name points="x,y,z ..."/></Corridor>
 // <Element kind name level color weight style origin matrix points radius text volume><Instance class><Property name value/></Instance><Element .../></Element></Model></DgnFile>
 using System.Collections.Generic;
@@ -28,7 +28,7 @@ namespace Bentley.DgnPlatformNET
             {
                 var model = new DgnModel { Name = (string)m.Attribute("name"), Is3d = (bool?)m.Attribute("is3d") ?? true, File = file };
                 model.Levels.AddRange(m.Elements("Level").Select(l => new LevelHandle { Name = (string)l.Attribute("name") }));
-                model.TextStyles.AddRange(m.Elements("TextStyle").Select(t => new DgnTextStyle { Name = (string)t.Attribute("name"), Height = (double?)t.Attribute("height") ?? 1 }));
+                model.TextStyles.AddRange(m.Elements("TextStyle").Select(t => new DgnTextStyle { Name = (string)t.Attribute("name") }));
                 Bentley.CifNET.Tool.CivilXml.Read(m, model.Civil);
                 foreach (var e in m.Elements("Element"))
                 {
@@ -48,7 +48,7 @@ namespace Bentley.DgnPlatformNET
             {
                 var m = new XElement("Model", new XAttribute("name", model.Name ?? ""), new XAttribute("is3d", model.Is3d));
                 m.Add(model.Levels.Select(l => new XElement("Level", new XAttribute("name", l.Name))));
-                m.Add(model.TextStyles.Select(t => new XElement("TextStyle", new XAttribute("name", t.Name), new XAttribute("height", t.Height))));
+                m.Add(model.TextStyles.Select(t => new XElement("TextStyle", new XAttribute("name", t.Name))));
                 Bentley.CifNET.Tool.CivilXml.Write(model.Civil, m);
                 m.Add(model.Elements.Select(WriteElement));
                 root.Add(m);

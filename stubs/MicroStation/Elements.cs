@@ -43,7 +43,6 @@ namespace Bentley.DgnPlatformNET
     public class DgnTextStyle
     {
         public string Name;
-        public double Height = 1;
     }
 
     /// <summary>The host's message centre and status line, printed to the console.</summary>

@@ -57,7 +57,6 @@ namespace Bentley.GeometryNET
 
         public static DVector3d Zero { get { return new DVector3d(0, 0, 0); } }
         public static DVector3d UnitX { get { return new DVector3d(1, 0, 0); } }
-        public static DVector3d UnitY { get { return new DVector3d(0, 1, 0); } }
         public static DVector3d UnitZ { get { return new DVector3d(0, 0, 1); } }
 
         public double Magnitude { get { return Math.Sqrt(X * X + Y * Y + Z * Z); } }
@@ -117,7 +116,7 @@ namespace Bentley.GeometryNET
     {
         public double[] M;
 
-        public static DMatrix3d Identity { get { return FromRows(DVector3d.UnitX, DVector3d.UnitY, DVector3d.UnitZ); } }
+        public static DMatrix3d Identity { get { return FromRows(DVector3d.UnitX, new DVector3d(0, 1, 0), DVector3d.UnitZ); } }
 
         public static DMatrix3d FromRows(DVector3d r0, DVector3d r1, DVector3d r2)
         {
