@@ -96,6 +96,13 @@ namespace milavan.BIMDesign.Electric.Tests
             return Elements.Where(e => e.Instances.Any(i => i.ClassName == itemType && i.Properties.TryGetValue(property, out string v) && v == value)).ToList();
         }
 
+        public static void AssertPoint(double x, double y, double z, Bentley.GeometryNET.DPoint3d p)
+        {
+            Assert.Equal(x, p.X, 6);
+            Assert.Equal(y, p.Y, 6);
+            Assert.Equal(z, p.Z, 6);
+        }
+
         public static string Prop(Element e, string property)
         {
             return e.Instances.Select(i => i.Properties.TryGetValue(property, out string v) ? v : null).FirstOrDefault(v => v != null);

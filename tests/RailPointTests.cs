@@ -2,6 +2,7 @@
 using System.Linq;
 using Bentley.GeometryNET;
 using Xunit;
+using static milavan.BIMDesign.Electric.Tests.Host;
 
 namespace milavan.BIMDesign.Electric.Tests
 {
@@ -34,13 +35,6 @@ namespace milavan.BIMDesign.Electric.Tests
             host.Add("tunnel_equipment", new { Station = "K0+400", LeftRight = 2, InsideDepth = 1.1, InstHeight = 500.0, EquipmentRotation = 0.0, BaseModelType = Lib + "区间基础", EQModelType = Lib + "区间箱", tunnel_code = "TN1" });
             host.Add("tunnel_equipment", new { Station = "K0+450", LeftRight = 1, InsideDepth = 1.1, InstHeight = 1000.0, EquipmentRotation = 90.0, BaseModelType = "", EQModelType = Lib + "区间箱", tunnel_code = "TN1" });
             return host;
-        }
-
-        static void AssertPoint(double x, double y, double z, DPoint3d p)
-        {
-            Assert.Equal(x, p.X, 6);
-            Assert.Equal(y, p.Y, 6);
-            Assert.Equal(z, p.Z, 6);
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.Linq;
 using Bentley.GeometryNET;
 using KSJ.SDK.MstnNet;
 using Xunit;
+using static milavan.BIMDesign.Electric.Tests.Host;
 
 namespace milavan.BIMDesign.Electric.Tests
 {
@@ -35,13 +36,6 @@ namespace milavan.BIMDesign.Electric.Tests
                 host.Add("es_cable", new { CableNo = "K1", NodeNo = int.Parse(node[0]), CableCode = "YJV-1", NodeName = node[1], NodeType = 1, node_type = int.Parse(node[2]), NodeDirection = int.Parse(node[5]), Order = int.Parse(node[3]), Layer = int.Parse(node[4]), CableDiameter = 50.0, Angle = 0.0, Direction = 0, IsSpline = 0, ESstationCode = "ES1" });
             host.Add("es_site", new { FenceId = "G", FenceCode = "9", Name = "大门", FenceCoordinateX = 20.0, FenceCoordinateY = 0.0, Hight = 2.5, Width = 4.0, DoorType = "", ESstationCode = "ES1" });
             return host;
-        }
-
-        static void AssertPoint(double x, double y, double z, DPoint3d p)
-        {
-            Assert.Equal(x, p.X, 6);
-            Assert.Equal(y, p.Y, 6);
-            Assert.Equal(z, p.Z, 6);
         }
 
         [Fact]
