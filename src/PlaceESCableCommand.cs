@@ -140,7 +140,7 @@ namespace milavan.BIMDesign.Electric
 
                         Element ele1 = null;
                         DPoint3d cpPoint = DPoint3d.Zero;
-                        ElectricPrjItemType electricPrjItemType = electricPrjItemTypes.Find(x => x.Code == models[2].NodeName);
+                        ElectricPrjItemType electricPrjItemType = models.Count > 2 ? electricPrjItemTypes.Find(x => x.Code == models[2].NodeName) : null;
                         if (electricPrjItemType != null)
                         {
                             ele1 = electricPrjItemType.ItemTypeElement;

@@ -340,10 +340,9 @@ namespace milavan.BIMDesign.Electric
                     {
                         //首段的端面
                         DVector3d directS = (pointss[1] - pointss[0]);
-                        // The direction is flipped toward the start when the path runs in +X or
-                        // -Y, so the end face is always built outward from the first node; the
-                        // second condition repeats pointss[0] through First().
-                        if (pointss[1].X > pointss[0].X || 
+                        // The direction is flipped when the path runs in -X or -Y, as for the
+                        // walls; the second condition repeats pointss[0] through First().
+                        if (pointss[1].X < pointss[0].X || 
                             pointss[1].Y < pointss.First().Y)
                             directS = pointss[0] - pointss[1];
                         directS.NormalizeInPlace(); //纵向方向
@@ -390,8 +389,8 @@ namespace milavan.BIMDesign.Electric
                         //尾段的端面
                         DVector3d directS = pointss.Last() - pointss[pointss.Count - 2];
                         // This flip test reads the first two points, not the last two, so the tail
-                        // face follows the same orientation rule as the head face.
-                        if (pointss[1].X > pointss[0].X ||
+                        // face follows the same orientation rule as the head face and the walls.
+                        if (pointss[1].X < pointss[0].X ||
                             pointss[1].Y < pointss.First().Y)
                             directS = pointss[pointss.Count - 2] - pointss.Last();
                         directS.NormalizeInPlace(); //纵向方向

@@ -118,26 +118,26 @@ namespace milavan.BIMDesign.Electric
                     }
                 }
                 int i = 0;
-                Element container = null;
-                foreach (Element ele in allEles)
-                {
-                    ElectricPrjItemType siteType = new ElectricPrjItemType(ele);
-                    siteType.Detach();
-                    // The container is found only by the first row's EquipmentCode, so every row
-                    // is placed inside that one equipment. If it is absent, nothing is placed and
-                    // no message is shown.
-                    if (siteType.Code == lst.First().EquipmentCode)
-                    {
-                        container = ele;
-                        break;
-                    }
-                }
-                if (container == null)
-                    return;
                 DgnTextStyle ts = KSJText.GetDgnTextStyleFromName("机柜名称");
                 foreach (ESIndoorModel item in lst)
                 {
                     i++;
+                    Element container = null;
+                    foreach (Element ele in allEles)
+                    {
+                        ElectricPrjItemType siteType = new ElectricPrjItemType(ele);
+                        siteType.Detach();
+                        // Each row's container is the outdoor equipment tagged with that row's
+                        // EquipmentCode. If it is absent, nothing is placed for the row and no
+                        // message is shown.
+                        if (siteType.Code == item.EquipmentCode && siteType.Classification == "室外设备")
+                        {
+                            container = ele;
+                            break;
+                        }
+                    }
+                    if (container == null)
+                        continue;
                     // The room cell is found by RoomName inside the container, and its base point
                     // anchors all of that row's cabinets.
                     DPoint3d basePos = MSUtil.GetBasePointOfCellByCellName(container, item.RoomName);//根据房间单元名，获取其起点

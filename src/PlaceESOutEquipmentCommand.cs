@@ -510,6 +510,7 @@ namespace milavan.BIMDesign.Electric
                                         ESUnit = "组",
                                     };
                                     item.Attach();
+                                    clampNum++;
                                 }
                             }
                         }
@@ -767,7 +768,7 @@ namespace milavan.BIMDesign.Electric
                                     // Razor wire cells are laid every 0.199 from p11 toward p22 at
                                     // wall height. For example, a length of 1.0 gives cells at
                                     // 0.199, 0.398, … 0.995, which is 5 cells.
-                                    double angle = v1.AngleToXY(DVector3d.UnitX).Radians;
+                                    double angle = DVector3d.AngleXYBetween(DVector3d.UnitX, v1).Radians;
                                     double dis = p11.Distance(p22);
                                     for (double dis1 = 0.199; dis1 < dis; dis1 = dis1 + 0.199)
                                     {
@@ -841,7 +842,7 @@ namespace milavan.BIMDesign.Electric
                                 {
                                     KSJElementUtil.SetLevelToElement(pLevelBase, pWall);
                                 }
-                                double angle = v1.AngleToXY(DVector3d.UnitX).Radians;
+                                double angle = DVector3d.AngleXYBetween(DVector3d.UnitX, v1).Radians;
                                 double dis = p1.Distance(p2);
                                 for (double dis1 = 0.199; dis1 < dis; dis1 = dis1 + 0.199)
                                 {

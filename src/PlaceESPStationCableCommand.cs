@@ -154,9 +154,8 @@ namespace milavan.BIMDesign.Electric
                     DMatrix3d m_rotation = DMatrix3d.Identity;
                     DPoint3d startToEndCenter = DPoint3d.Zero;
                     List<Element> complexeles = new List<Element>();
-                    // Walks every record except the last; the last record is only used as the end
-                    // of the previous segment.
-                    for (int i = 0; i < usemodels.Count - 1; i++)
+                    // Walks every record; each record gives one segment.
+                    for (int i = 0; i < usemodels.Count; i++)
                     {
                         ESPStationCableModel model1 = usemodels[i];
                         num++;
@@ -164,7 +163,7 @@ namespace milavan.BIMDesign.Electric
                         // step is used as the start.
                         Element firstele = prevelenet;
                         Element secondle = null;
-                        ElectricPrjItemType firstargitem = list.Find(x => x.Code == model1.equipment_code);
+                        ElectricPrjItemType firstargitem = list.Find(x => x.Code == model1.equipment_code && x.Classification == "设备");
                         if (firstargitem != null)
                         {
                             firstele = firstargitem.ItemTypeElement;

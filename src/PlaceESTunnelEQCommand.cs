@@ -142,9 +142,8 @@ namespace milavan.BIMDesign.Electric
                                     // unlike the station command, which transforms first and then
                                     // adds.
                                     element.AddToModel();
-                                    // The tangent angle is negated here, while the station command
-                                    // uses it unnegated. EquipmentRotation is given in degrees.
-                                    MSUtil.Rotate(element, 2, DPoint3d.Zero, -a + model.EquipmentRotation * Math.PI / 180);
+                                    // The tangent direction plus EquipmentRotation, given in degrees.
+                                    MSUtil.Rotate(element, 2, DPoint3d.Zero, a + model.EquipmentRotation * Math.PI / 180);
                                     MSUtil.Move(element, pt);
                                 }
                                 else
@@ -163,7 +162,7 @@ namespace milavan.BIMDesign.Electric
                                 {
                                     pt.Z += model.InstHeight * 0.001;
                                     element.AddToModel();
-                                    MSUtil.Rotate(element, 2, DPoint3d.Zero, -a + model.EquipmentRotation * Math.PI / 180);
+                                    MSUtil.Rotate(element, 2, DPoint3d.Zero, a + model.EquipmentRotation * Math.PI / 180);
                                     MSUtil.Move(element, pt);
                                 }
                                 else

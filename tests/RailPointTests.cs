@@ -28,7 +28,7 @@ namespace milavan.BIMDesign.Electric.Tests
             host.Add("power_section_equipment", new { equipment_code = "B2", equipment_no = "箱2", route_name = "R1", equipment_station = "K0+600", offset_distance = 3.0, altitude = 50.0, relative_altitude = 0.0, angle_with_route = 0.0, base_model = "", equipment_model = Lib + "区间箱", rail_point_code = "RP2" });
             host.Add("power_section_cable", new { cable_no = "L1", route_name = "R1", equipment_no = "箱1", node_station = "K0+300", left_right = 0, ditch_type = 2, rail_point_code = "RP2" });
             host.Add("power_section_cable", new { cable_no = "L1", route_name = "R1", equipment_no = "箱2", node_station = "K0+600", left_right = 0, rail_point_code = "RP2" });
-            string[] nodes = { "1,P3,箱1", "2,,箱2", "3,P2," };
+            string[] nodes = { "1,P1,箱1", "2,,箱2", "3,,箱3" };
             foreach (var node in nodes.Select(n => n.Split(',')))
                 host.Add("power_station_cable", new { cable_no = "S1", node_no = int.Parse(node[0]), cable_code = "YJV-S1", equipment_code = node[1], ditch_code = node[2], cable_side = 0, cable_order = 1, cable_layer = 1, node_type = 1, is_modified = 0, rail_point_code = "RP2" });
             host.Add("tunnel", new { tunnel_code = "TN1", tunnel_name = "一号隧道", route_code = "RC1", rail_point_code = "RP2" });
@@ -116,35 +116,46 @@ namespace milavan.BIMDesign.Electric.Tests
         [Fact]
         public void PlaceESTunnelEQPlacesEquipmentBesideTheTunnel()
         {
-            var host = Station().Start();
+            var host = Station();
+            host.Add("tunnel", new { tunnel_code = "TN2", tunnel_name = "二号隧道", route_code = "RC3", rail_point_code = "RP2" });
+            host.Add("tunnel_equipment", new { Station = "K0+750", LeftRight = 1, InsideDepth = 1.1, InstHeight = 0.0, EquipmentRotation = 0.0, BaseModelType = "", EQModelType = Lib + "区间箱", tunnel_code = "TN2" });
+            host.Start();
             host.Keyin("EBDElectricCmd PlaceESTunnelEQ");
             Assert.Empty(host.Messages);
             var cells = host.Elements.Where(e => e.Kind == "cell").ToList();
-            Assert.Equal(new[] { "区间基础", "区间箱", "区间箱" }, cells.Select(e => e.Name));
+            Assert.Equal(new[] { "区间基础", "区间箱", "区间箱", "区间箱" }, cells.Select(e => e.Name));
             // Side 2 is 1.1 + 6.9 right of R1; InstHeight is in millimetres, the box gets it on top of the base's.
             AssertPoint(400, -8, 14.5, cells[0].Origin);
             AssertPoint(400, -8, 15, cells[1].Origin);
             AssertPoint(450, 8, 15.5, cells[2].Origin);
             Assert.Equal(1, cells[2].Matrix.Column(0).Y, 9);
+            // On R3 past K0+500 the route heads atan(50 / 500) from X, and so does the box.
+            Assert.Equal(System.Math.Atan2(50, 500), System.Math.Atan2(cells[3].Matrix.Column(0).Y, cells[3].Matrix.Column(0).X), 9);
         }
     
         [Fact]
         public void PlaceESPStationCableRunsFromTheEquipmentThroughItsNodesWithItsLength()
         {
-            var host = Station().Start();
+            var host = Station();
+            host.Add("power_section_equipment", new { equipment_code = "B3", equipment_no = "箱3", route_name = "R1", equipment_station = "K0+800", offset_distance = 3.0, altitude = 50.0, relative_altitude = 0.0, angle_with_route = 0.0, base_model = "", equipment_model = Lib + "区间箱", rail_point_code = "RP2" });
+            // Cable S2's records match no element: no cable is made for it.
+            for (int i = 1; i <= 3; i++)
+                host.Add("power_station_cable", new { cable_no = "S2", node_no = i, cable_code = "YJV-S2", equipment_code = "X", ditch_code = "Y", cable_side = 0, cable_order = 1, cable_layer = 1, node_type = 1, is_modified = 0, rail_point_code = "RP2" });
+            host.Start();
             host.Keyin("EBDElectricCmd PlaceESPowerStationEM");
             host.Keyin("EBDElectricCmd PlaceESQuJianShebei");
             host.Keyin("EBDElectricCmd PlaceESPStationCable");
             Assert.Empty(host.Messages);
+            Assert.Empty(host.Tagged("SSSEquipmentItemType", "Name", "S2"));
             var cable = host.Tagged("SSSEquipmentItemType", "Name", "S1").Single();
             Assert.Equal(new[] { "YJV-S1-S1", "YJV-S1", "米" }, new[] { "Id", "Code", "SSSUnit" }.Select(p => Host.Prop(cable, p)));
-            // From P3's port CP1 to the CP1 ports of the boxes 箱1 and 箱2.
-            DPoint3d p3 = new DPoint3d(101, 8.2, 10.5), box1 = new DPoint3d(299.8, -3, 14), box2 = new DPoint3d(600, -2.8, 50.2);
-            Assert.Equal((p3.Distance(box1) + box1.Distance(box2)).ToString("F3"), Host.Prop(cable, "SSSNum"));
+            // From P1's port CP1 (on the equipment, not its base) to the CP1 ports of the boxes 箱1, 箱2 and 箱3.
+            DPoint3d p1 = new DPoint3d(101, -4.8, 11.5), box1 = new DPoint3d(299.8, -3, 14), box2 = new DPoint3d(600, -2.8, 50.2);
+            Assert.Equal((p1.Distance(box1) + box1.Distance(box2) + 200).ToString("F3"), Host.Prop(cable, "SSSNum"));
             var path = cable.Children[1].CurvePoints();
-            Assert.Equal(3, path.Count);
-            AssertPoint(101, 8.2, 10.506, path[0]);
-            AssertPoint(600, -2.8, 50.206, path[2]);
+            Assert.Equal(4, path.Count);
+            AssertPoint(101, -4.8, 11.506, path[0]);
+            AssertPoint(800, -2.8, 50.206, path[3]);
         }
     }
 }

@@ -11,7 +11,7 @@ namespace milavan.BIMDesign.Electric.Tests
     {
         const string Lib = @"电力\设备.dgnlib\";
 
-        /// <summary>Substation ES1: transformer T1 on one base with support and clamps, T2 on three bases, building C1, a 40 x 30 fence with a gate.</summary>
+        /// <summary>Substation ES1: transformer T1 on one base with support and clamps, T2 on three bases, building C1, a 40 x 30 fence with a gate in its east wall.</summary>
         static Host Substation()
         {
             var host = new Host();
@@ -34,12 +34,12 @@ namespace milavan.BIMDesign.Electric.Tests
             string[] cable = { "1,T1,1,1,0,0", "2,D1-L-2,3,1,1,1", "3,T2,1,2,0,0" };
             foreach (var node in cable.Select(n => n.Split(',')))
                 host.Add("es_cable", new { CableNo = "K1", NodeNo = int.Parse(node[0]), CableCode = "YJV-1", NodeName = node[1], NodeType = 1, node_type = int.Parse(node[2]), NodeDirection = int.Parse(node[5]), Order = int.Parse(node[3]), Layer = int.Parse(node[4]), CableDiameter = 50.0, Angle = 0.0, Direction = 0, IsSpline = 0, ESstationCode = "ES1" });
-            host.Add("es_site", new { FenceId = "G", FenceCode = "9", Name = "大门", FenceCoordinateX = 20.0, FenceCoordinateY = 0.0, Hight = 2.5, Width = 4.0, DoorType = "", ESstationCode = "ES1" });
+            host.Add("es_site", new { FenceId = "G", FenceCode = "9", Name = "大门", FenceCoordinateX = 40.0, FenceCoordinateY = 15.0, Hight = 2.5, Width = 4.0, DoorType = "", ESstationCode = "ES1" });
             return host;
         }
 
         [Fact]
-        public void PlaceESOutEquipmentPlacesEquipmentAndSiteAndReplacesThemOnRerun()
+        public void PlaceESOutEquipmentPlacesEquipmentAndSiteAndReplacesEquipmentWallsAndSlabOnRerun()
         {
             var host = Substation().Start();
             host.Keyin("EBDElectricCmd PlaceESOutEquipment");
@@ -50,15 +50,20 @@ namespace milavan.BIMDesign.Electric.Tests
             AssertPoint(11, 20, 2.5, t1[2].Origin);
             AssertPoint(12.5, 20, 3, MSUtil.GetBasePointOfCellByCellName(t1[2], "CP0"));
             AssertPoint(10.7, 20.5, 3.7, host.Tagged("ElectricPrjItemType", "Id", "ID-T1金具A-1").Single().Origin);
+            // The clamps of the second type are numbered on after the two of the first.
+            Assert.Equal("T1-3", Host.Prop(host.Tagged("ElectricPrjItemType", "Id", "ID-T1金具B-1").Single(), "Code"));
             Assert.Equal(new[] { 18.5, 20, 21.5 }, new[] { "T2-1", "T2-2", "T2-3" }.Select(c => host.Tagged("ElectricPrjItemType", "Code", c).Single().Origin.X));
 
-            Assert.Equal("21.7", Host.Prop(host.Tagged("ElectricPrjItemType", "Code", "1").Single(), "ESNum"));
-            Assert.Equal("18.1", Host.Prop(host.Tagged("ElectricPrjItemType", "Code", "2").Single(), "ESNum"));
+            Assert.Equal("24.1", Host.Prop(host.Tagged("ElectricPrjItemType", "Code", "1").Single(), "ESNum"));
+            Assert.Equal("15.7", Host.Prop(host.Tagged("ElectricPrjItemType", "Code", "2").Single(), "ESNum"));
             Assert.Equal(4.4, host.Tagged("ElectricPrjItemType", "Code", "9").Single().Volume, 6);
             var slab = host.Tagged("ElectricPrjItemType", "Code", "基础-1").Single();
             Assert.Equal("6912.7", Host.Prop(slab, "ESNum"));
             Assert.Equal("变电所场地", slab.Level);
-            Assert.Equal(180 + 150 + 201 + 150, host.Elements.Single(e => e.Name == "glcs").Children.Count);
+            var wire = host.Elements.Single(e => e.Name == "glcs").Children;
+            Assert.Equal(201 + 130 + 201 + 150, wire.Count);
+            // The wire is turned like the gate, from X to the wall's direction back to its start: -Y on the gate's wall, +Y on the last.
+            Assert.Equal(new[] { -1.0, 1 }, new[] { wire[201], wire.Last() }.Select(c => System.Math.Round(c.Matrix.Column(0).Y, 9)));
 
             host.Keyin("EBDElectricCmd PlaceESOutEquipment");
             Assert.Single(host.Tagged("ElectricPrjItemType", "Code", "基础-1"));
@@ -69,20 +74,26 @@ namespace milavan.BIMDesign.Electric.Tests
         [Fact]
         public void PlaceESInEquipmentPlacesCabinetCopiesInTheBuildingRoomWithLabels()
         {
-            var host = Substation().Start();
+            var host = Substation();
+            // Cabin C2 stands on one base, tagged with its code too; cabinet G3 goes in C2.
+            host.Add("es_equipment", new { EquipmentId = "ID-C2", EquipmentCode = "C2", BaseType = Lib + "基础", BaseNum = 1, SupportFrameType = "", EquipmentType = Lib + "集装箱", ClampType1 = "", ClampType2 = "", EquipmentCoordinateX = 30.0, EquipmentCoordinateY = 15.0, OffsetX = 0.0, OffsetY = 0.0, Width = 0.0, Rotation = 0.0, ESstationCode = "ES1" });
+            host.Add("es_indoor", new { CabinetNo = "G3", CabinetName = "3AH", CabinetType = Lib + "机柜", EquipmentCode = "C2", RoomName = "配电室", CabinetX = 1.0, CabinetY = 0.0, InstallH = 0.0, InstallAngle = 0.0, CabinetCopyNum = 1, CabinetCopyDirection = 0.0, CabinetCopyDistance = 0.0, ESstationCode = "ES1" });
+            host.Start();
             host.Keyin("EBDElectricCmd PlaceESOutEquipment");
             host.Keyin("EBDElectricCmd PlaceESInEquipment");
             Assert.Empty(host.Messages);
 
             var cabinets = host.Tagged("ElectricPrjItemType", "Classification", "室内机柜");
-            Assert.Equal(new[] { "C1-G1-室内机柜1", "C1-G1-室内机柜2", "C1-G2-室内机柜1" }, cabinets.Select(e => Host.Prop(e, "Id")));
-            Assert.Equal(new[] { "1AH-进线", "2AH-出线", "G2" }, cabinets.Select(e => Host.Prop(e, "Code")));
-            Assert.Equal(new[] { "1AH", "2AH", "备用" }, cabinets.Select(e => Host.Prop(e, "Name")));
+            Assert.Equal(new[] { "C1-G1-室内机柜1", "C1-G1-室内机柜2", "C1-G2-室内机柜1", "C2-G3-室内机柜1" }, cabinets.Select(e => Host.Prop(e, "Id")));
+            Assert.Equal(new[] { "1AH-进线", "2AH-出线", "G2", "G3" }, cabinets.Select(e => Host.Prop(e, "Code")));
+            Assert.Equal(new[] { "1AH", "2AH", "备用", "3AH" }, cabinets.Select(e => Host.Prop(e, "Name")));
             AssertPoint(34, 9, 0.6, cabinets[0].Origin);
             AssertPoint(34, 9.8, 0.6, cabinets[1].Origin);
             AssertPoint(37, 6, 0.3, cabinets[2].Origin);
+            // In C2's room 配电室, at (2, 1, 0.3) of the cabin and not of its base.
+            AssertPoint(33, 16, 0.3, cabinets[3].Origin);
             var labels = host.Elements.Where(e => e.Kind == "text").ToList();
-            Assert.Equal(new[] { "1AH-进线", "2AH-出线", "备用" }, labels.Select(e => e.Text));
+            Assert.Equal(new[] { "1AH-进线", "2AH-出线", "备用", "3AH" }, labels.Select(e => e.Text));
             AssertPoint(34.3, 8.6, 2.9, labels[0].Origin);
             Assert.Equal("机柜名称", labels[0].Name);
         }
@@ -98,8 +109,12 @@ namespace milavan.BIMDesign.Electric.Tests
 
             var ground = host.Tagged("ElectricPrjItemType", "Code", "D1").Single();
             Assert.Equal(new[] { "ES1-D1-电缆沟", "1.920", "变电所电缆沟" }, new[] { Host.Prop(ground, "Id"), Host.Prop(ground, "ESNum"), ground.Level });
-            var walls = host.Elements.Where(e => e.Kind == "solid" && e.Level == "变电所电缆沟" && e.Instances.Count == 0).Select(e => e.Volume).ToList();
-            Assert.Equal(new[] { 0.416, 0.103824, 0.103824, 0.384, 0.048, 0.384, 0.048 }, walls.Select(v => System.Math.Round(v, 6)));
+            var walls = host.Elements.Where(e => e.Kind == "solid" && e.Level == "变电所电缆沟" && e.Instances.Count == 0).ToList();
+            Assert.Equal(new[] { 0.416, 0.103824, 0.103824, 0.384, 0.048, 0.384, 0.048 }, walls.Select(e => System.Math.Round(e.Volume, 6)));
+            // The end faces span the walls (9.28 to 10.12) and stand 0.12 past the end nodes at x 5 and 9.
+            foreach (var face in walls.Skip(1).Take(2))
+                Assert.Equal(new[] { 9.28, 10.12 }, new[] { face.Children[0].Points.Min(p => p.Y), face.Children[0].Points.Max(p => p.Y) }.Select(v => System.Math.Round(v, 6)));
+            Assert.Equal(new[] { 4.88, 9.12 }, walls.Skip(1).Take(2).Select(e => System.Math.Round(e.Children[1].CurvePoints().Last().X, 6)));
             var racks = host.Tagged("ElectricPrjItemType", "Classification", "电缆");
             Assert.Equal(new[] { "D1-L-1", "D1-L-2", "D1-L-3", "D1-L-4" }, racks.Select(e => Host.Prop(e, "Code")));
             AssertPoint(7.5, 10, -0.4, racks[2].Origin);
@@ -112,7 +127,10 @@ namespace milavan.BIMDesign.Electric.Tests
         [Fact]
         public void PlaceESCableSweepsOneCableThroughItsNodesPortsWithItsLengthInMetres()
         {
-            var host = Substation().Start();
+            var host = Substation();
+            host.Add("es_cable", new { CableNo = "K2", NodeNo = 1, CableCode = "YJV-2", NodeName = "T1", NodeType = 1, node_type = 1, NodeDirection = 0, Order = 1, Layer = 0, CableDiameter = 50.0, Angle = 0.0, Direction = 0, IsSpline = 0, ESstationCode = "ES1" });
+            host.Add("es_cable", new { CableNo = "K2", NodeNo = 2, CableCode = "YJV-2", NodeName = "T2", NodeType = 1, node_type = 1, NodeDirection = 0, Order = 2, Layer = 0, CableDiameter = 50.0, Angle = 0.0, Direction = 0, IsSpline = 0, ESstationCode = "ES1" });
+            host.Start();
             host.Keyin("EBDElectricCmd PlaceESOutEquipment");
             host.Keyin("EBDElectricCmd PlaceESDitch");
             host.Keyin("EBDElectricCmd PlaceESCable");
@@ -128,6 +146,8 @@ namespace milavan.BIMDesign.Electric.Tests
             AssertPoint(6.17, 10, -0.375, path[1]);
             AssertPoint(20.4, 19, 0.525, path.Last());
             Assert.Equal(5, cable.Weight);
+            // A cable of two nodes runs straight from T1's port CP1 to T2's port CP2.
+            Assert.Equal(t1.Distance(t2).ToString("F3"), Host.Prop(host.Tagged("SSSEquipmentItemType", "Name", "K2").Single(), "SSSNum"));
         }
     }
 }

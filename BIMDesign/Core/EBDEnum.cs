@@ -1,4 +1,3 @@
-// Enumerations shared by the product: civil (file) types and rail point types.
 using System.ComponentModel;
 
 namespace milavan.BIMDesign.Core.EBDEnum

@@ -1,4 +1,3 @@
-// Product settings: the template folder, from the environment variable EBD_TEMPLATE.
 using System;
 
 namespace milavan.BIMDesign.Core

@@ -1,4 +1,3 @@
-// Shortcuts to the host's active model and active design file.
 using Bentley.DgnPlatformNET;
 using Bentley.MstnPlatformNET;
 

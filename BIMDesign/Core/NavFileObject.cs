@@ -1,4 +1,3 @@
-// A design file registered to a rail point: its model code, civil type and full path.
 using milavan.BIMDesign.Core.EBDEnum;
 
 namespace milavan.BIMDesign.Core

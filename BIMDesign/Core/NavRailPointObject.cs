@@ -1,4 +1,3 @@
-// A rail point (工点) of the project and the design files registered to it.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,3 @@
-// Base of the table classes: public fields <-> DataRow columns by reflection; table name = class name.
 using System;
 using System.Collections.Generic;
 using System.Data;

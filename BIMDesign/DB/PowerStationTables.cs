@@ -1,4 +1,3 @@
-// Tables of the power equipment, ditches and cables of a station rail point; rows belong to rail_point_code.
 namespace milavan.BIMDesign.DB
 {
     /// <summary>Power equipment placed by station and offset along the route route_name.</summary>

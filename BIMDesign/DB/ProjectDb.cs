@@ -1,4 +1,3 @@
-// The project database file: one DataSet XML file (with schema) at the path EBD_PROJECT.
 using System;
 using System.Data;
 using System.Reflection;

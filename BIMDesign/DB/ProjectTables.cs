@@ -1,4 +1,3 @@
-// Project-level tables: rail points, the files registered to them, and routes.
 namespace milavan.BIMDesign.DB
 {
     /// <summary>A rail point (工点); rail_point_type is a RailPointTypes name or number.</summary>

@@ -1,4 +1,3 @@
-// Tables of the section (区间) power equipment and cables.
 using System.Collections.Generic;
 
 namespace milavan.BIMDesign.DB

@@ -1,4 +1,3 @@
-// Tables of the substations (变电所) of a 站后 rail point; each row belongs to the substation ESstationCode.
 namespace milavan.BIMDesign.DB
 {
     /// <summary>A substation; its code is the code of its design file.</summary>

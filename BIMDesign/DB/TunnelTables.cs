@@ -1,4 +1,3 @@
-// Tables of the tunnels of a rail point and their emergency power equipment.
 namespace milavan.BIMDesign.DB
 {
     public class tunnel : DbTable<tunnel>

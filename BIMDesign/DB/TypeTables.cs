@@ -1,4 +1,3 @@
-// Catalogue tables of ditch and duct types.
 namespace milavan.BIMDesign.DB
 {
     /// <summary>Cable ditch type of a substation.</summary>

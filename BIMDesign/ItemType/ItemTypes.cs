@@ -1,4 +1,3 @@
-// Item types attached to placed elements; the KSJ base reads and writes their string properties.
 using Bentley.DgnPlatformNET.DgnEC;
 using Bentley.DgnPlatformNET.Elements;
 using KSJ.SDK.PlatformNET.Core;

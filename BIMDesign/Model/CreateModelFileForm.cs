@@ -1,4 +1,3 @@
-// Dialog that lists the active rail point's models of one kind and hands the ticked ones on.
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -1,4 +1,3 @@
-// The substations (变电所) of a 站后 rail point, one design file each.
 using System.Collections.Generic;
 using milavan.BIMDesign.DB;
 

@@ -1,4 +1,3 @@
-// Emergency power equipment of one tunnel, read by the tunnel's code.
 using System.Collections.Generic;
 using milavan.BIMDesign.DB;
 

@@ -1,4 +1,3 @@
-// The power system of a rail point other than 站后: one design file per rail point.
 using System.Collections.Generic;
 using milavan.BIMDesign.DB;
 

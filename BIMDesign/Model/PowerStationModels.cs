@@ -1,4 +1,3 @@
-// Records of a station rail point's power system, read by the rail point's code.
 using System.Collections.Generic;
 using milavan.BIMDesign.DB;
 

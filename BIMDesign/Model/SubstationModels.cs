@@ -1,4 +1,3 @@
-// Records of one substation, read by the substation's code (the milavanCode of its design file).
 using System.Collections.Generic;
 using milavan.BIMDesign.DB;
 

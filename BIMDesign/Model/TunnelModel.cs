@@ -1,4 +1,3 @@
-// The tunnels of a rail point.
 using System.Collections.Generic;
 using milavan.BIMDesign.DB;
 

@@ -1,4 +1,3 @@
-// Base of the models that design files are created for (one file per model).
 using System.Collections.Generic;
 
 namespace milavan.BIMDesign.Model

@@ -1,4 +1,3 @@
-// Error messages to the host's message centre and, on request, a message box.
 using System.Windows.Forms;
 using Bentley.DgnPlatformNET;
 

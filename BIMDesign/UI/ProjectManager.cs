@@ -1,4 +1,3 @@
-// The open project (EBD_PROJECT) and the active rail point (EBD_RAILPOINT).
 using System;
 using System.IO;
 using System.Windows.Forms;

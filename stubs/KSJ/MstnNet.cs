@@ -125,7 +125,7 @@ namespace KSJ.SDK.MstnNet
             return new Element("text") { Text = text, Origin = origin, Matrix = rotation, Name = style == null ? null : style.Name };
         }
 
-        /// <summary>The solid swept by the planar profile along the path; null without both.</summary>
+        /// <summary>The solid swept by the planar profile along the path; null without both, or along a path of no length.</summary>
         public static Element SweepProfileAlongPath3(Element profile, Element path)
         {
             if (profile == null || path == null)
@@ -136,6 +136,8 @@ namespace KSJ.SDK.MstnNet
             double length = 0;
             for (int i = 1; i < points.Count; i++)
                 length += points[i - 1].Distance(points[i]);
+            if (length == 0)
+                return null;
             var start = points.Count > 1 ? points[1] - points[0] : DVector3d.Zero;
             start.NormalizeInPlace();
             return new Element("solid") { Children = { profile.Clone(), path.Clone() }, Volume = area * length * Math.Abs(start.DotProduct(normal)) };
