@@ -447,9 +447,9 @@ namespace milavan.BIMDesign.Electric
                                             startPoint_0.Z = 0;
                                             Element element0 = KSJApplication.CreateLineElement2(cellStartPoint, startPoint_0);
                                             DVector3d vectorposi = DVector3d.UnitX;
-                                            double angle1 = vectorposi.AngleToXY(endVector).Degrees;
+                                            double angle1 = Math.Abs(vectorposi.AngleToXY(endVector).Degrees);
                                             // When the approach direction lies within 45 degrees
-                                            // of the X axis, an extra point is placed 0.15 m to
+                                            // of the X axis, on either side, an extra point is placed 0.15 m to
                                             // the side of the end port, so the curve bends around
                                             // instead of cutting through.
                                             if (angle1 >= 0.0 && angle1 < 45.0 || angle1 > 135.0 && angle1 <= 180.0)
@@ -490,7 +490,7 @@ namespace milavan.BIMDesign.Electric
                                             polyEndPoinds.Add(startPoint_0);
                                             polyEndPoinds.Add(cellEndPoint);
                                             Element element20 = null;
-                                            if ( endVector.AngleXY.Degrees >= 0.0 && endVector.AngleXY.Degrees < 45.0 || endVector.AngleXY.Degrees > 135.0 && endVector.AngleXY.Degrees <= 180.0)
+                                            if (angle1 >= 0.0 && angle1 < 45.0 || angle1 > 135.0 && angle1 <= 180.0)
                                             { 
                                                 element20 = KSJApplication.CreateCurveElement1(new List<DPoint3d>() { cellStartPoint, startPoint_0, startCrossPoint, cellEndPoint });
                                             }
@@ -705,6 +705,7 @@ namespace milavan.BIMDesign.Electric
             }
             catch (Exception e)
             {
+                KSJProgressBar.EndProgressBar();
                 MessageCenter.Instance.ShowErrorMessage("创建变电所模型失败", e.Message, true);
             }
         }

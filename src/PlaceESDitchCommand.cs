@@ -122,7 +122,6 @@ namespace milavan.BIMDesign.Electric
 
                 List<ESDitchModel> ditchModels = new ESDitchModel().GetESDitchModel(theElectricFile.milavanCode);
 
-                KSJProgressBar.StartProgressBar("正在放置变电所沟槽……", 0, ditchModels.Count);
                 int count = 0;
 
                 Element foundationRefElement = null;
@@ -138,6 +137,7 @@ namespace milavan.BIMDesign.Electric
                     foundationRefElement = foundation.ItemTypeElement;
                 if (foundationRefElement == null)
                     return;
+                KSJProgressBar.StartProgressBar("正在放置变电所沟槽……", 0, ditchModels.Count);
 
 
                 ESIndoorModel aIndoorModel = new ESIndoorModel();
@@ -568,8 +568,8 @@ namespace milavan.BIMDesign.Electric
                         int c = 0;
                         // Racks are placed from the start offset every RackDistLeft until the
                         // alignment length is reached; for example, a start of 0.5, step 1.0 and
-                        // length 3.2 gives racks at 0.5, 1.5 and 2.5. A step of zero or less never
-                        // ends this loop.
+                        // length 3.2 gives racks at 0.5, 1.5 and 2.5. A step of zero or less
+                        // places the first rack only.
                         while (len < aLine.PlanGeometry.Length)
                         {
                             Element element2 = KSJCell.CreateCellFromLib(resName, DPoint3d.Zero, DMatrix3d.Identity, new DPoint3d(1.0, 1.0, 1.0), true, defaultLibrary);
@@ -599,8 +599,9 @@ namespace milavan.BIMDesign.Electric
                                 new ElectricPrjItemType(element2)
                                 {
                                     // The counter grows only for racks actually created, so Ids
-                                    // and Codes stay gapless even when a cell cannot be made.
-                                    Id = theElectricFile.milavanCode + "-ZJL-" + c.ToString(),
+                                    // and Codes stay gapless even when a cell cannot be made; Ids
+                                    // name the ditch, as the counter restarts for each ditch.
+                                    Id = theElectricFile.milavanCode + "-" + ditchModel.DitchNameNo + "-ZJL-" + c.ToString(),
                                     Classification = "电缆",
                                     Code = ditchModel.DitchNameNo + "-L-" + c.ToString(),
                                     Name = "支架",
@@ -610,6 +611,8 @@ namespace milavan.BIMDesign.Electric
                                 KSJElementUtil.SetLevelToElement(objectLevel, element2);
                             }
                             len += ditchModel.RackDistLeft;
+                            if (ditchModel.RackDistLeft <= 0)
+                                break;
                         }
 
                         // The temporary alignment is used only to measure stations and is deleted
@@ -651,7 +654,7 @@ namespace milavan.BIMDesign.Electric
                                 element2.AddToModel();
                                 new ElectricPrjItemType(element2)
                                 {
-                                    Id = theElectricFile.milavanCode + "-ZJR-" + c.ToString(),
+                                    Id = theElectricFile.milavanCode + "-" + ditchModel.DitchNameNo + "-ZJR-" + c.ToString(),
                                     Classification = "电缆",
                                     Code = ditchModel.DitchNameNo + "-R-" + c.ToString(),
                                     Name = "支架",
@@ -661,6 +664,8 @@ namespace milavan.BIMDesign.Electric
                                 KSJElementUtil.SetLevelToElement(objectLevel, element2);
                             }
                             len += ditchModel.RackDistRight;
+                            if (ditchModel.RackDistRight <= 0)
+                                break;
                         }
 
                         KSJDomainModelManager.DeleteKSJObject(base.ActiveObjectSpace, aLine);
@@ -820,7 +825,8 @@ namespace milavan.BIMDesign.Electric
             catch (Exception ex)
             {
                 // Any exception stops the remaining ditches; elements already added to the model
-                // stay there, and the progress bar may be left open.
+                // stay there.
+                KSJProgressBar.EndProgressBar();
                 MessageCenter.Instance.ShowErrorMessage("创建变电所模型失败", ex.Message, true);
             }
         }

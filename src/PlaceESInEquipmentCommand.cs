@@ -162,10 +162,11 @@ namespace milavan.BIMDesign.Electric
                                                                   new DPoint3d(1, 1, 1), true, tempPath);
                         if (ele != null)
                         {
-                            // names must hold at least CabinetCopyNum entries separated by '/'. An
-                            // entry shaped "A-B" splits into two parts; any other shape leaves
-                            // namePrts with a length other than 2.
-                            string[] namePrts = names[j].Split('-');
+                            // Each copy takes its own entry of the '/'-separated names; copies past
+                            // the last entry take the last one. An entry shaped "A-B" splits into
+                            // two parts; any other shape leaves namePrts with a length other than 2.
+                            string cabinetName = names[Math.Min(j, names.Length - 1)];
+                            string[] namePrts = cabinetName.Split('-');
                             // The cell is created at the origin, so the rotation about Z through
                             // DPoint3d.Zero turns it in place before it is moved. The angle is
                             // negated and converted from degrees to radians, so 90 becomes -π/2.
@@ -196,13 +197,13 @@ namespace milavan.BIMDesign.Electric
                             // cabinet number is the Code and the entry is the Name.
                             if (namePrts.Length == 2)
                             {
-                                aceType.Code = names[j];
+                                aceType.Code = cabinetName;
                                 aceType.Name = namePrts[0];
                             }
                             else
                             {
                                 aceType.Code = item.CabinetNo;
-                                aceType.Name = names[j];
+                                aceType.Name = cabinetName;
                             }
                             // Each placed copy counts as one unit, so quantity is tracked per
                             // element and not per row.
@@ -220,7 +221,7 @@ namespace milavan.BIMDesign.Electric
                             if (!MathUtility.DoubleIsZero(txtPos.Distance(DPoint3d.Zero), 0.001))
                             {
                                 Element txtEle = KSJApplication.CreateTextElement1(
-                                    names[j], txtPos, DMatrix3d.Identity,
+                                    cabinetName, txtPos, DMatrix3d.Identity,
                                     ts, true);
                                 if (txtEle != null)
                                     txtEle.AddToModel();
@@ -260,6 +261,7 @@ namespace milavan.BIMDesign.Electric
             {
                 // Any exception stops the rest of the placement, and cabinets already added stay
                 // in the model.
+                KSJProgressBar.EndProgressBar();
                 MessageCenter.Instance.ShowErrorMessage("创建变电所模型失败", ex.Message, true);
             }
         }

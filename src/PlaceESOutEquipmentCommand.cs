@@ -133,11 +133,11 @@ namespace milavan.BIMDesign.Electric
                 }
                 foreach (ESEquipmentModel equipmentModelItem in equipmentModels)
                 {
-                    // Earlier objects are found by the code they were tagged with when placed.
-                    // Each equipment record's code picks up the "室外设备" items, and only the first
-                    // match per code is taken.
-                    ElectricPrjItemType pType = items.Find(x => x.Code == equipmentModelItem.EquipmentCode && x.Classification == "室外设备");
-                    if (pType != null)
+                    // Earlier objects are found by the code they were tagged with when placed:
+                    // the equipment, its bases, supports and clamps carry the record's code or
+                    // the code with a "-n" suffix.
+                    foreach (ElectricPrjItemType pType in items.FindAll(x => (x.Code + "-").StartsWith(equipmentModelItem.EquipmentCode + "-") &&
+                        new[] { "基础", "架构", "室外设备", "母线" }.Contains(x.Classification)))
                     {
                         itemtypeElements.Add(pType.ItemTypeElement);
                     }
@@ -159,6 +159,14 @@ namespace milavan.BIMDesign.Electric
                     // The site base slab is always tagged with code "基础-1" and name "基础" in
                     // PlaceSite, so exactly that pair finds it again.
                     ElectricPrjItemType pType = items.Find(x => x.Code == "基础-1" && x.Name == "基础");
+                    if (pType != null)
+                    {
+                        itemtypeElements.Add(pType.ItemTypeElement);
+                    }
+                }
+                //滚龙刺丝
+                {
+                    ElectricPrjItemType pType = items.Find(x => x.Code == "滚龙刺丝" && x.Classification == "场地");
                     if (pType != null)
                     {
                         itemtypeElements.Add(pType.ItemTypeElement);
@@ -354,6 +362,7 @@ namespace milavan.BIMDesign.Electric
                         else
                         {
                             info = string.Format("编号为{0}设备在族库{1}无模型{2}", equipCode, basePath, fileName);
+                            infoList.Add(info);
                         }
                     }
                     else//地脚螺栓数量大于1
@@ -475,11 +484,10 @@ namespace milavan.BIMDesign.Electric
                             string pointName = "金具A-" + index.ToString();
                             //判断是否含有
                             DPoint3d pBasePoint = MSUtil.GetBasePointOfCellByCellName(pEquip, pointName);
-                            // A point counts as present only when all three coordinates differ
-                            // from zero by more than 0.001. A point with any coordinate near zero
-                            // is skipped.
-                            if (MathUtility.DoubleUnEqual(pBasePoint.X, 0, 0.001) &&
-                                MathUtility.DoubleUnEqual(pBasePoint.Y, 0, 0.001) &&
+                            // An absent point comes back as zero, so a point counts as present
+                            // when any coordinate differs from zero by more than 0.001.
+                            if (MathUtility.DoubleUnEqual(pBasePoint.X, 0, 0.001) ||
+                                MathUtility.DoubleUnEqual(pBasePoint.Y, 0, 0.001) ||
                                 MathUtility.DoubleUnEqual(pBasePoint.Z, 0, 0.001))
                             {
                                 Element pList = KSJCell.CreateCellFromLib(fileName, DPoint3d.Zero,
@@ -541,8 +549,8 @@ namespace milavan.BIMDesign.Electric
                             string pointName = "金具B-" + index.ToString();
                             //判断是否含有
                             DPoint3d pBasePoint = MSUtil.GetBasePointOfCellByCellName(pEquip, pointName);
-                            if (MathUtility.DoubleUnEqual(pBasePoint.X, 0, 0.001) &&
-                                MathUtility.DoubleUnEqual(pBasePoint.Y, 0, 0.001) &&
+                            if (MathUtility.DoubleUnEqual(pBasePoint.X, 0, 0.001) ||
+                                MathUtility.DoubleUnEqual(pBasePoint.Y, 0, 0.001) ||
                                 MathUtility.DoubleUnEqual(pBasePoint.Z, 0, 0.001))
                             {
                                 Element pList = KSJCell.CreateCellFromLib(fileName, DPoint3d.Zero,
@@ -580,6 +588,10 @@ namespace milavan.BIMDesign.Electric
                 }
             }
             KSJProgressBar.EndProgressBar();
+            if (infoList.Count > 0)
+            {
+                System.Windows.Forms.MessageBox.Show(string.Join("\r\n", infoList));
+            }
         }
 
         /// <summary>
@@ -598,9 +610,9 @@ namespace milavan.BIMDesign.Electric
                 double height = 0;
                 // Gate records are left out of the wall outline.
                 List<ESSiteModel> siteModels2 = siteModels.FindAll(x => x.Name != "大门");
-                // The sort order of FenceCode gives the vertex order of the outline. The
-                // comparison is by string, so "10" sorts before "2".
-                siteModels2.Sort((a, b) => a.FenceCode.CompareTo(b.FenceCode));
+                // The sort order of FenceCode gives the vertex order of the outline. Codes are
+                // numbers, so a shorter code sorts first: "2" before "10".
+                siteModels2.Sort((a, b) => a.FenceCode.Length != b.FenceCode.Length ? a.FenceCode.Length.CompareTo(b.FenceCode.Length) : a.FenceCode.CompareTo(b.FenceCode));
                 for (int i = 0; i < siteModels2.Count; i++)
                 {
                     var fenceCode = siteModels2[i].FenceCode;
@@ -799,24 +811,23 @@ namespace milavan.BIMDesign.Electric
                                 if (pLevelBase != null)
                                 {
                                     KSJElementUtil.SetLevelToElement(pLevelBase, pWallCell);
-                                    // Segment i is matched to the fence record whose code is the
-                                    // string i+1, so codes are expected to run "1", "2", … in
-                                    // outline order. The tag is attached only when the "变电所围墙"
-                                    // level exists.
-                                    ESSiteModel curFenceModel = siteModels2.Find(x => x.FenceCode == (i + 1).ToString());
-                                    if (curFenceModel != null)
+                                }
+                                // Segment i is matched to the fence record whose code is the
+                                // string i+1, so codes are expected to run "1", "2", … in
+                                // outline order.
+                                ESSiteModel curFenceModel = siteModels2.Find(x => x.FenceCode == (i + 1).ToString());
+                                if (curFenceModel != null)
+                                {
+                                    ElectricPrjItemType item = new ElectricPrjItemType(pWallCell)
                                     {
-                                        ElectricPrjItemType item = new ElectricPrjItemType(pWallCell)
-                                        {
-                                            Id = curFenceModel.FenceId,
-                                            Classification = "场地",
-                                            Code = curFenceModel.FenceCode,
-                                            Name = "围墙",
-                                            ESNum = wallArea.ToString("f1"),
-                                            ESUnit = "立方米",
-                                        };
-                                        item.Attach();
-                                    }
+                                        Id = curFenceModel.FenceId,
+                                        Classification = "场地",
+                                        Code = curFenceModel.FenceCode,
+                                        Name = "围墙",
+                                        ESNum = wallArea.ToString("f1"),
+                                        ESUnit = "立方米",
+                                    };
+                                    item.Attach();
                                 }
                             }
                             #endregion
@@ -922,8 +933,19 @@ namespace milavan.BIMDesign.Electric
                             item2.Attach();
                         }
                     }
-                    // Collects all razor wire into one cell.
-                    KSJCell.CreateCellElement1("glcs", siteElements, DPoint3d.Zero, false).AddToModel();
+                    // Collects all razor wire into one cell, tagged with the code "滚龙刺丝" that
+                    // PersistForState searches for to delete it on a rerun.
+                    Element pWire = KSJCell.CreateCellElement1("glcs", siteElements, DPoint3d.Zero, false);
+                    pWire.AddToModel();
+                    new ElectricPrjItemType(pWire)
+                    {
+                        Id = UI.ProjectManager.Instance.ActiveRailPointCode + "滚龙刺丝",
+                        Classification = "场地",
+                        Code = "滚龙刺丝",
+                        Name = "滚龙刺丝",
+                        ESNum = siteElements.Count.ToString(),
+                        ESUnit = "个",
+                    }.Attach();
                 }
             }
             KSJProgressBar.EndProgressBar();

@@ -65,10 +65,21 @@ namespace milavan.BIMDesign.Electric.Tests
             // The wire is turned like the gate, from X to the wall's direction back to its start: -Y on the gate's wall, +Y on the last.
             Assert.Equal(new[] { -1.0, 1 }, new[] { wire[201], wire.Last() }.Select(c => System.Math.Round(c.Matrix.Column(0).Y, 9)));
 
+            // A rerun replaces every element, the bases, supports, clamps and wire too.
+            int count = host.Elements.Count;
             host.Keyin("EBDElectricCmd PlaceESOutEquipment");
             Assert.Single(host.Tagged("ElectricPrjItemType", "Code", "基础-1"));
             Assert.Single(host.Tagged("ElectricPrjItemType", "Code", "1"));
             Assert.Single(host.Tagged("ElectricPrjItemType", "Classification", "室外设备").Where(e => Host.Prop(e, "Code") == "T1"));
+            Assert.Equal(count, host.Elements.Count);
+
+            // Ten fence records on the same outline run 1 to 10, not 1, 10, 2: the wall of code 10 closes the west side.
+            var ten = new Host();
+            for (int i = 0; i < 10; i++)
+                ten.Add("es_site", new { FenceId = "F" + (i + 1), FenceCode = (i + 1).ToString(), Name = "围墙", FenceCoordinateX = i < 5 ? i * 10.0 : 90 - i * 10.0, FenceCoordinateY = i < 5 ? 0.0 : 30.0, Hight = 2.5, Width = 0.0, DoorType = "", ESstationCode = "ES1" });
+            ten.Add("es_site", new { FenceId = "G", FenceCode = "99", Name = "大门", FenceCoordinateX = 40.0, FenceCoordinateY = 15.0, Hight = 2.5, Width = 4.0, DoorType = "", ESstationCode = "ES1" });
+            ten.Start().Keyin("EBDElectricCmd PlaceESOutEquipment");
+            Assert.Equal("18.1", Host.Prop(ten.Tagged("ElectricPrjItemType", "Code", "10").Single(), "ESNum"));
         }
     
         [Fact]
@@ -122,6 +133,16 @@ namespace milavan.BIMDesign.Electric.Tests
             var cut = host.Tagged("ElectricPrjItemType", "Code", "基础-1").Single();
             Assert.Equal(slab - 2 * 0.103824 - 2 * 0.384 - 1.92, cut.Volume, 6);
             Assert.Equal(cut.Volume.ToString("f3"), Host.Prop(cut, "ESNum"));
+
+            // Ditch D2 has racks on both sides with no spacing: one each, at the start, with Ids apart from D1's.
+            var two = Substation();
+            two.Add("es_ditch", new { DitchNameNo = "D2", DitchTypeNo = 1, DitchRoom = "", DitchIntersected = "", RackTypeLeft = Lib + "沟支架", RackStartLeft = 0.5, RackDistLeft = 0.0, InstallHeightLeft = 0.4, RackTypeRight = Lib + "沟支架", RackStartRight = 0.5, RackDistRight = 0.0, install_height_right = 0.4, ESstationCode = "ES1" });
+            foreach (var node in new[] { "D2-1-1,5,20,1", "D2-1-2,9,20,0", "D2-2-1,5,19.4,0", "D2-2-2,9,19.4,2" }.Select(n => n.Split(',')))
+                two.Add("es_ditch_node", new { NodeNo = node[0], DitchNameNo = "D2", BeginEnd = int.Parse(node[3]), MidX = double.Parse(node[1]), MidY = double.Parse(node[2]), OffsetX = 0.0, OffsetY = 0.0, SideType = 0, radius = 0.0, ESstationCode = "ES1" });
+            two.Start().Keyin("EBDElectricCmd PlaceESOutEquipment");
+            two.Keyin("EBDElectricCmd PlaceESDitch");
+            Assert.Equal(new[] { "ES1-D1-ZJL-1", "ES1-D1-ZJL-2", "ES1-D1-ZJL-3", "ES1-D1-ZJL-4", "ES1-D2-ZJL-1", "ES1-D2-ZJR-1" },
+                two.Tagged("ElectricPrjItemType", "Classification", "电缆").Select(e => Host.Prop(e, "Id")));
         }
     
         [Fact]
@@ -130,8 +151,12 @@ namespace milavan.BIMDesign.Electric.Tests
             var host = Substation();
             host.Add("es_cable", new { CableNo = "K2", NodeNo = 1, CableCode = "YJV-2", NodeName = "T1", NodeType = 1, node_type = 1, NodeDirection = 0, Order = 1, Layer = 0, CableDiameter = 50.0, Angle = 0.0, Direction = 0, IsSpline = 0, ESstationCode = "ES1" });
             host.Add("es_cable", new { CableNo = "K2", NodeNo = 2, CableCode = "YJV-2", NodeName = "T2", NodeType = 1, node_type = 1, NodeDirection = 0, Order = 2, Layer = 0, CableDiameter = 50.0, Angle = 0.0, Direction = 0, IsSpline = 0, ESstationCode = "ES1" });
+            string[] routed = { "1,T1,2,1,0", "2,D1-L-2,1,3,1", "3,1AH-进线,1,2,0" };
+            foreach (var node in routed.Select(n => n.Split(',')))
+                host.Add("es_cable", new { CableNo = "K3", NodeNo = int.Parse(node[0]), CableCode = "YJV-3", NodeName = node[1], NodeType = int.Parse(node[2]), node_type = int.Parse(node[3]), NodeDirection = int.Parse(node[4]), Order = 1, Layer = 1, CableDiameter = 50.0, Angle = 0.0, Direction = 0, IsSpline = 0, ESstationCode = "ES1" });
             host.Start();
             host.Keyin("EBDElectricCmd PlaceESOutEquipment");
+            host.Keyin("EBDElectricCmd PlaceESInEquipment");
             host.Keyin("EBDElectricCmd PlaceESDitch");
             host.Keyin("EBDElectricCmd PlaceESCable");
             Assert.Empty(host.Messages);
@@ -148,6 +173,11 @@ namespace milavan.BIMDesign.Electric.Tests
             Assert.Equal(5, cable.Weight);
             // A cable of two nodes runs straight from T1's port CP1 to T2's port CP2.
             Assert.Equal(t1.Distance(t2).ToString("F3"), Host.Prop(host.Tagged("SSSEquipmentItemType", "Name", "K2").Single(), "SSSNum"));
+            // K3 drops from T1 to the ground and heads for the rack, whose CP0 looks 2.9 degrees below X toward the cabinet
+            // 1AH-进线: within 45 degrees of X, so it bends 0.15 short of the rack's port first.
+            var routedPath = host.Tagged("SSSEquipmentItemType", "Name", "K3").Single().Children[1].CurvePoints();
+            AssertPoint(12, 20.2, 0.025, routedPath[1]);
+            AssertPoint(6.02, 10, -0.375, routedPath[2]);
         }
     }
 }
