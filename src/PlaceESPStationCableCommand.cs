@@ -56,7 +56,7 @@ namespace milavan.BIMDesign.Electric
         /// <summary>
         /// Returns quietly when there is no active rail point, the active file is not a
         /// power-system file, its code is empty, or it has no cable records. Any exception thrown
-        /// in here is swallowed, so a failed run leaves no message.
+        /// in here ends the run with a message.
         /// </summary>
         private void PersistForState()
         {
@@ -74,7 +74,11 @@ namespace milavan.BIMDesign.Electric
                     return;
                 CreateESCable(fileObj.milavanCode, cableModels);
             }
-            catch (Exception) { }
+            catch (Exception e)
+            {
+                KSJProgressBar.EndProgressBar();
+                MessageCenter.Instance.ShowErrorMessage("创建变电所模型失败", e.Message, true);
+            }
         }
 
         /// <summary>
@@ -194,9 +198,9 @@ namespace milavan.BIMDesign.Electric
                         if (firstele != null && secondle != null)
                         {
                             string iCellStr = string.Empty, jCellStr = string.Empty;
-                            // On the first record the start port is chosen on the equipment; every
-                            // record's segment ends on the port of its cable layer.
-                            if (i == 0)
+                            // On the first record that is drawn the start port is chosen on the
+                            // equipment; every record's segment ends on the port of its cable layer.
+                            if (complexeles.Count == 0)
                             {
                                 jCellStr = "CP" + model1.cable_order;
                                 if (model1.node_type == 3 || model1.node_type == 4)
@@ -208,7 +212,7 @@ namespace milavan.BIMDesign.Electric
                             {
                                 var p1 = DPoint3d.Zero; var p4 = DPoint3d.Zero;
                                 var p2 = DPoint3d.Zero; var p3 = DPoint3d.Zero;
-                                if (i == 0)
+                                if (complexeles.Count == 0)
                                 {
                                     p1 = MSUtil.GetBasePointOfCellByCellName(firstele, "CP0");
                                     p4 = MSUtil.GetBasePointOfCellByCellName(secondle, "CP0");
@@ -225,7 +229,7 @@ namespace milavan.BIMDesign.Electric
                                     p4 = MSUtil.GetBasePointOfCellByCellName(secondle, str);
                                     p3 = MSUtil.GetBasePointOfCellByCellName(secondle, iCellStr);
                                 }
-                                if (i > 0)
+                                if (complexeles.Count > 0)
                                     p1.Z = p2.Z;
                                 // The two end points are levelled to the height of their partner
                                 // point, so each direction vector stays horizontal at that end.
@@ -238,7 +242,7 @@ namespace milavan.BIMDesign.Electric
                                     // Offset grows with cable order to keep parallel cables apart;
                                     // for example, order 3 gives (0.012 + 0.01) * 3 = 0.066.
                                     double x = (r + 0.01) * model1.cable_order;
-                                    if (i == 0)
+                                    if (complexeles.Count == 0)
                                     {
                                         if (model1.node_type == 3 || model1.node_type == 4)
                                         {
@@ -307,11 +311,9 @@ namespace milavan.BIMDesign.Electric
                                     model.Power_Station_Cable.Update();
                                 }
                         }
-                    // The progress bar closes after every cable that is drawn, but it was started
-                    // only once, before the loop.
-                    KSJProgressBar.EndProgressBar();
                 }
             }
+            KSJProgressBar.EndProgressBar();
         }
     }
 }

@@ -125,7 +125,7 @@ namespace milavan.BIMDesign.Electric
                     }
                 }
                 // Routes without a code are kept by name but not by code, so the two lists fall
-                // out of step and index lookups below can pick the wrong code.
+                // out of step; the codes below are found by route name instead.
                 if (routeCodeList.Count != routeNameList.Count)
                 {
                     System.Windows.Forms.MessageBox.Show("该工点路线编码和路线名称个数不一致");
@@ -136,6 +136,7 @@ namespace milavan.BIMDesign.Electric
                 if (mainRouteCodes.Count == 0)
                 {
                     System.Windows.Forms.MessageBox.Show("该车站无正线");
+                    KSJProgressBar.EndProgressBar();
                     return;
                 }
 
@@ -161,10 +162,12 @@ namespace milavan.BIMDesign.Electric
 
                     if (ditchTubeModel != null)
                     {
-                        // Find returns null when the equipment code is absent, and reading
-                        // route_name then throws, ending the whole run in the catch block.
+                        // Find returns null when the equipment code is absent; that trench is
+                        // skipped.
                         var start = espStationModels.Find(x => x.equipment_code == ditchModel.EquipmentCodeStart);
                         var end = espStationModels.Find(x => x.equipment_code == ditchModel.EquipmentCodeEnd);
+                        if (start == null || end == null)
+                            continue;
 
                         string routeStart = start.route_name;
                         string routeEnd = end.route_name;
@@ -179,14 +182,14 @@ namespace milavan.BIMDesign.Electric
                             var routeCodeStart = string.Empty;
                             if (iS != -1)
                             {
-                                routeCodeStart = routeCodeList[iS];
+                                routeCodeStart = routeModels.Find(x => x.Name == routeStart).milavanCode;
                             }
 
                             int iE = routeNameList.IndexOf(routeEnd);
                             var routeCodeEnd = string.Empty;
                             if (iE != -1)
                             {
-                                routeCodeEnd = routeCodeList[iE];
+                                routeCodeEnd = routeModels.Find(x => x.Name == routeEnd).milavanCode;
                             }
 
                             var dPointStart = GetMovePoint(linearEntityStart,
@@ -212,10 +215,10 @@ namespace milavan.BIMDesign.Electric
                                 //盖板具体宽度
 
                                 var coverWidth = 0.12;
-                                // If wall_thickness is not a number, TryParse sets coverWidth to
-                                // 0, not to the 0.12 written above, so walls and covers get no
-                                // thickness.
-                                double.TryParse(ditchTubeModel.wall_thickness, out coverWidth);
+                                // If wall_thickness is not a number, coverWidth keeps the 0.12
+                                // written above.
+                                if (double.TryParse(ditchTubeModel.wall_thickness, out double thickness))
+                                    coverWidth = thickness;
 
                                 //沟槽右侧盖板顶面的点
                                 var rightCovertTopSurface = new List<DPoint3d>();
@@ -320,11 +323,10 @@ namespace milavan.BIMDesign.Electric
                                 for (int k = 0; k < dotsCover.Count - 1; k++)
                                 {
                                     DVector3d vecLine = dotsCover[k + 1] - dotsCover[k];
-                                    vecLine.NormalizeInPlace();
-                                    // Z is cleared after normalising, so on a sloping trench the
-                                    // side vector is slightly shorter than one and the plate comes
-                                    // out a little narrower than the nominal width.
+                                    // Z is cleared before normalising, so on a sloping trench the
+                                    // side vector is still one long.
                                     vecLine.Z = 0.0;
+                                    vecLine.NormalizeInPlace();
                                     // The side vector flips with bScope so that it matches the
                                     // side found from the right wall line.
                                     DVector3d vecRight = vecLine.Rotate90CCWXY();
@@ -508,9 +510,9 @@ namespace milavan.BIMDesign.Electric
                                     LinearEntity2dInPlan linearEntityRack = AlignmentUtil.CreateAlignmentByPointsAndElements(ActiveObjectSpace, Model, mRightBoomDots, "SubL", @"Alignment\Geom_Baseline");
                                     var itemcout = 0;
                                     // Racks run from RackStartLeft in steps of RackDistLeft while
-                                    // short of the alignment length; a step of zero or less never
-                                    // ends the loop.
-                                    while (distanceRack < linearEntityRack.PlanGeometry.Length)
+                                    // short of the alignment length; a step of zero or less places
+                                    // none.
+                                    while (distanceRack < linearEntityRack.PlanGeometry.Length && ditchModel.RackDistLeft > 0)
                                     {
                                         Element elementCell = KSJCell.CreateCellFromLib(cellNameZhijia, DPoint3d.Zero, DMatrix3d.Identity, new DPoint3d(1, 1, 1), true, cellPathZhijia);
                                         if (elementCell != null)
@@ -536,10 +538,9 @@ namespace milavan.BIMDesign.Electric
 
                                             new ElectricPrjItemType(elementCell)
                                             {
-                                                // Ids are numbered per side and per trench, so the
-                                                // same number repeats across trenches of one file;
-                                                // Code adds the trench number.
-                                                Id = RailNavL3File.milavanCode + "-ZJL-" + itemcout.ToString(),
+                                                // Ids and Codes are numbered per side and per
+                                                // trench, and name the trench.
+                                                Id = RailNavL3File.milavanCode + "-" + ditchModel.DitchNameNo + "-ZJL-" + itemcout.ToString(),
                                                 Classification = "电缆",
                                                 Code = ditchModel.DitchNameNo + "-L-" + itemcout.ToString(),
                                                 Name = "支架",
@@ -573,7 +574,7 @@ namespace milavan.BIMDesign.Electric
                                     LinearEntity2dInPlan linearEntityRack = AlignmentUtil.CreateAlignmentByPointsAndElements(ActiveObjectSpace, Model, mLeftBoomDots, "SubR", @"Alignment\Geom_Baseline");
 
                                     var itemcout = 0;
-                                    while (distanceRack < linearEntityRack.PlanGeometry.Length)
+                                    while (distanceRack < linearEntityRack.PlanGeometry.Length && ditchModel.RackDistRight > 0)
                                     {
                                         Element elementCell = KSJCell.CreateCellFromLib(cellNameZhijia, DPoint3d.Zero, DMatrix3d.Identity, new DPoint3d(1, 1, 1), true, cellPathZhijia);
 
@@ -590,7 +591,7 @@ namespace milavan.BIMDesign.Electric
 
                                             new ElectricPrjItemType(elementCell)
                                             {
-                                                Id = RailNavL3File.milavanCode + "-ZJR-" + itemcout.ToString(),
+                                                Id = RailNavL3File.milavanCode + "-" + ditchModel.DitchNameNo + "-ZJR-" + itemcout.ToString(),
                                                 Classification = "电缆",
                                                 Code = ditchModel.DitchNameNo + "-R-" + itemcout.ToString(),
                                                 Name = "支架",
@@ -620,16 +621,16 @@ namespace milavan.BIMDesign.Electric
                                 var distOffset = 0.01;
 
                                 // The bundle width is the pipe count times one outer diameter plus
-                                // one gap; for 3 pipes of 0.1 with a 0.01 gap it is 0.33.
-                                var dist = diameterOut * ditchModel.DitchOffsetNum + distOffset * ditchModel.DitchOffsetNum;
+                                // the gaps between them; for 3 pipes of 0.1 with a 0.01 gap it is 0.32.
+                                var dist = diameterOut * ditchModel.DitchOffsetNum + distOffset * (ditchModel.DitchOffsetNum - 1);
 
                                 Line line = new Line(dPointStart, dPointEnd);
 
                                 for (int k = 0; k < ditchModel.DitchOffsetNum; k++)
                                 {
                                     // Pipe k is offset from half the bundle width less one radius,
-                                    // stepping one diameter plus gap each time; with 0.33, 0.1 and
-                                    // 0.01 the offsets are 0.115, 0.005 and -0.105.
+                                    // stepping one diameter plus gap each time; with 0.32, 0.1 and
+                                    // 0.01 the offsets are 0.11, 0 and -0.11.
                                     LinearElement offsetLine = line.GetOffsetElement(dist * 0.5 - (diameterOut) * 0.5 - k * (diameterOut + distOffset));
                                     DPoint3d startPoint = DPoint3d.Zero, endPoint = DPoint3d.Zero;
                                     DVector3d vec1 = DVector3d.Zero, vec2 = DVector3d.Zero;
@@ -690,6 +691,7 @@ namespace milavan.BIMDesign.Electric
             }
             catch (Exception error)
             {
+                KSJProgressBar.EndProgressBar();
                 MessageCenter.Instance.ShowErrorMessage("创建变电所模型失败", error.Message, true);
             }
         }
@@ -705,17 +707,17 @@ namespace milavan.BIMDesign.Electric
             var linearEntity = linearEntity2DInPlan;
 
             // For a route that is not a main line, the point is measured from a main line instead:
-            // the first main line for left offsets, the second for right ones, with the offset
-            // moved by that main line's perpendicular distance from the side route.
+            // the first main line for left offsets, the second (or the only one) for right ones,
+            // with the offset moved by that main line's perpendicular distance from the side route.
             if (string.IsNullOrEmpty(stationCode))
             {
                 if (cx < 0)
                 {
                     LinearEntity2dInPlan LEL2 = LinearEntityTools.GetLinearEntityFromName(GetRoute(mainRouteCodes[0]), Model) as LinearEntity2dInPlan;
-                    dis = StationEquationTools.GetDistanceFromStationString(LEL2, station);
 
                     if (LEL2 != null)
                     {
+                        dis = StationEquationTools.GetDistanceFromStationString(LEL2, station);
                         DPoint3d dptO = AlignmentUtil.GetPointAtThreeDSpace(LEL2, dis, 0);
                         LinearPoint lptO = linearEntity2DInPlan.PlanGeometry.ProjectPointOnPerpendicular(dptO);
 
@@ -730,13 +732,12 @@ namespace milavan.BIMDesign.Electric
                 }
                 else
                 {
-                    // This reads the second main route code, so a point on the right of a side
-                    // route needs at least two main lines or the index throws.
-                    LinearEntity2dInPlan LEL1 = LinearEntityTools.GetLinearEntityFromName(GetRoute(mainRouteCodes[1]), Model) as LinearEntity2dInPlan;
-                    dis = StationEquationTools.GetDistanceFromStationString(LEL1, station);
+                    // This reads the second main route code, or the first when there is only one.
+                    LinearEntity2dInPlan LEL1 = LinearEntityTools.GetLinearEntityFromName(GetRoute(mainRouteCodes[Math.Min(1, mainRouteCodes.Count - 1)]), Model) as LinearEntity2dInPlan;
 
                     if (LEL1 != null)
                     {
+                        dis = StationEquationTools.GetDistanceFromStationString(LEL1, station);
                         DPoint3d dptO = AlignmentUtil.GetPointAtThreeDSpace(LEL1, dis, 0);
                         LinearPoint lptO = linearEntity2DInPlan.PlanGeometry.ProjectPointOnPerpendicular(dptO);
 

@@ -141,12 +141,12 @@ namespace milavan.BIMDesign.Electric
                 //查找正线路线
                 List<string> noMainRouteCodes = new List<string>();
                 int iNum = -1;
-                // Pairs each code with the name at the same index, which is only correct while
-                // both lists have the same length.
+                // Pairs each code with the name of its own route, so a route without a code
+                // shifts no other route's name.
                 foreach (string routeCode in routeCodesNum)
                 {
                     iNum++;
-                    string routeName = routeNamesNum[iNum];
+                    string routeName = routeModels.Find(x => x.milavanCode == routeCode).Name;
                     bool mainRoute = false;
                     // The flag is set true only when the route is not a main line, so "mainRoute"
                     // actually marks connecting and depot lines.
@@ -225,10 +225,10 @@ namespace milavan.BIMDesign.Electric
                                                 ii = KSJCell.CreateCellFromLib(nameValue, DPoint3d.Zero, DMatrix3d.Identity, new DPoint3d(1, 1, 1), true, model);
                                                 if (ii != null)
                                                 {
-                                                    // Shifts each foundation along local X by half the
-                                                    // width plus i gaps. For example, width 4 and
-                                                    // spacing 2 give 2, 4 and 6.
-                                                    MSUtil.Move(ii, new DPoint3d(width * 0.5 + i * disNum, 0));
+                                                    // Shifts each foundation along local X by minus half
+                                                    // the width plus i gaps. For example, width 4 and
+                                                    // spacing 2 give -2, 0 and 2.
+                                                    MSUtil.Move(ii, new DPoint3d(-width * 0.5 + i * disNum, 0));
                                                     elementModels.Add(ii);
                                                     new ElectricPrjItemType(ii)
                                                     {
@@ -317,18 +317,21 @@ namespace milavan.BIMDesign.Electric
 
                         }
                     }
+                if (noMainRouteCodes.Count > 0)
+                    MessageBox.Show(string.Join("\r\n", noMainRouteCodes));
                 KSJKeyIn.KeyIn("EBDCmd FitAllView");
             }
             catch (Exception e)
             {
+                KSJProgressBar.EndProgressBar();
                 MessageCenter.Instance.ShowErrorMessage("创建变电所模型失败", e.Message, true);
             }
         }
         /// <summary>
         /// Returns the 3D point at a station and offset, and passes out the tangent direction
         /// through dAngle. For a route that is not in mainRouteCodes, a negative offset is measured
-        /// from the first main line and a non-negative offset from the second. Both the station and
-        /// the offset are converted to that main line.
+        /// from the first main line and a non-negative offset from the second, or from the first
+        /// when there is only one. Both the station and the offset are converted to that main line.
         /// </summary>
         DPoint3d GetMovePoint(LinearEntity2dInPlan linearEntity2DInPlan, double cx, string station, List<string> mainRouteCodes, string routeCode, ref double dAngle, double distace = 0)
         {
@@ -342,14 +345,12 @@ namespace milavan.BIMDesign.Electric
             {
                 if (cx < 0)
                 {
-                    // Needs at least one main route code. The non-negative branch needs two, or
-                    // indexing throws.
+                    // Needs at least one main route code.
                     LinearEntity2dInPlan routeFound = LinearEntityTools.GetLinearEntityFromName(GetRoute(mainRouteCodes[0]), (DgnModel)this.Model) as LinearEntity2dInPlan;
-                    // Station is re-read on the main line, and this call runs before the null
-                    // check on routeFound.
-                    cm = StationEquationTools.GetDistanceFromStationString(routeFound, station);
+                    // Station is re-read on the main line once it is found.
                     if (routeFound != null)
                     {
+                        cm = StationEquationTools.GetDistanceFromStationString(routeFound, station);
                         DPoint3d tx = AlignmentUtil.GetPointAtThreeDSpace(routeFound, cm, 0);
                         // Subtracts the main line's perpendicular offset from this route, so cx
                         // becomes an offset from the main line. For example, cx of -5 with the
@@ -361,10 +362,10 @@ namespace milavan.BIMDesign.Electric
                 }
                 else
                 {
-                    LinearEntity2dInPlan routeFound = LinearEntityTools.GetLinearEntityFromName(GetRoute(mainRouteCodes[1]), (DgnModel)this.Model) as LinearEntity2dInPlan;
-                    cm = StationEquationTools.GetDistanceFromStationString(routeFound, station);
+                    LinearEntity2dInPlan routeFound = LinearEntityTools.GetLinearEntityFromName(GetRoute(mainRouteCodes[Math.Min(1, mainRouteCodes.Count - 1)]), (DgnModel)this.Model) as LinearEntity2dInPlan;
                     if (routeFound != null)
                     {
+                        cm = StationEquationTools.GetDistanceFromStationString(routeFound, station);
                         DPoint3d tx = AlignmentUtil.GetPointAtThreeDSpace(routeFound, cm, 0);
                         LinearPoint lp = linearEntity2DInPlan.PlanGeometry.ProjectPointOnPerpendicular(tx);
                         cx -= lp.Offset;

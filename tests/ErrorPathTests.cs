@@ -32,6 +32,18 @@ namespace milavan.BIMDesign.Electric.Tests
             noMain.Keyin("EBDElectricCmd PlaceESPStationDitch");
             Assert.Equal(new[] { "该车站无正线", "该车站无正线" }, noMain.Messages);
             Assert.Empty(noMain.Elements);
+
+            // R2 has no code: R1 is the one main line, and P3, 2 right of side line R3, is measured from it.
+            // PD1 starts at no equipment; PD2 is laid all the same.
+            var oneMain = RailPointTests.Station();
+            Set(oneMain, "route", "route_code", "", "route_name = 'R2'");
+            Set(oneMain, "power_station_ditch", "EquipmentCodeStart", "X", "DitchNameNo = 'PD1'");
+            oneMain.Start();
+            oneMain.Keyin("EBDElectricCmd PlaceESPowerStationEM");
+            oneMain.Keyin("EBDElectricCmd PlaceESPStationDitch");
+            Assert.Equal(new[] { "该工点路线编码和路线名称个数不一致", "该工点路线编码和路线名称个数不一致" }, oneMain.Messages);
+            Host.AssertPoint(100, 8, 11, oneMain.Tagged("ElectricPrjItemType", "Code", "P3").Single().Origin);
+            Assert.Equal(3, oneMain.Elements.Count(e => e.Kind == "solid" && e.Level == "Default"));
         }
 
         [Fact]

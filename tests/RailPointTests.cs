@@ -51,13 +51,16 @@ namespace milavan.BIMDesign.Electric.Tests
             AssertPoint(100, 8, 10, equipment[2].Origin);
             var bases = host.Tagged("ElectricPrjItemType", "Classification", "基础");
             Assert.Equal(new[] { "P1", "P2-1", "P2-2", "P2-3" }, bases.Select(e => Host.Prop(e, "Code")));
-            Assert.Equal(new[] { 4.0, 2, 0 }, bases.Skip(1).Select(e => System.Math.Round(e.Origin.Y, 6)));
+            Assert.Equal(new[] { 8.0, 6, 4 }, bases.Skip(1).Select(e => System.Math.Round(e.Origin.Y, 6)));
         }
     
         [Fact]
         public void PlaceESPStationDitchPlacesDitchesAndDuctsBetweenTheirEquipment()
         {
-            var host = Station().Start();
+            var host = Station();
+            // PD1's right racks have no spacing: none are placed.
+            host.Db.Tables["power_station_ditch"].Rows[0]["RackTypeRight"] = Lib + "沟支架";
+            host.Start();
             host.Keyin("EBDElectricCmd PlaceESPStationDitch");
             Assert.Empty(host.Messages);
 
@@ -74,7 +77,7 @@ namespace milavan.BIMDesign.Electric.Tests
             Assert.Equal(3, pipes.Count);
             double pipe = System.Math.PI * (0.05 * 0.05 - 0.04 * 0.04) * new DPoint3d(100, -5, 11).Distance(new DPoint3d(100, 8, 10));
             Assert.All(pipes, p => Assert.Equal(pipe, p.Volume, 9));
-            Assert.Equal(new[] { 100.115, 100.005, 99.895 }, pipes.Select(p => System.Math.Round(p.Children[0].Children[0].Origin.X, 6)));
+            Assert.Equal(new[] { 100.11, 100.0, 99.89 }, pipes.Select(p => System.Math.Round(p.Children[0].Children[0].Origin.X, 6)));
         }
     
         [Fact]
@@ -141,11 +144,22 @@ namespace milavan.BIMDesign.Electric.Tests
             // Cable S2's records match no element: no cable is made for it.
             for (int i = 1; i <= 3; i++)
                 host.Add("power_station_cable", new { cable_no = "S2", node_no = i, cable_code = "YJV-S2", equipment_code = "X", ditch_code = "Y", cable_side = 0, cable_order = 1, cable_layer = 1, node_type = 1, is_modified = 0, rail_point_code = "RP2" });
+            // Cable S3's first record reaches no ditch: it starts at its second record's equipment P2.
+            foreach (var node in new[] { "1,P1,Y", "2,P2,箱1", "3,,箱2" }.Select(n => n.Split(',')))
+                host.Add("power_station_cable", new { cable_no = "S3", node_no = int.Parse(node[0]), cable_code = "YJV-S3", equipment_code = node[1], ditch_code = node[2], cable_side = 0, cable_order = 1, cable_layer = 1, node_type = 1, is_modified = 0, rail_point_code = "RP2" });
             host.Start();
             host.Keyin("EBDElectricCmd PlaceESPowerStationEM");
             host.Keyin("EBDElectricCmd PlaceESQuJianShebei");
+            var status = new System.IO.StringWriter();
+            var console = System.Console.Out;
+            System.Console.SetOut(status);
             host.Keyin("EBDElectricCmd PlaceESPStationCable");
+            System.Console.SetOut(console);
             Assert.Empty(host.Messages);
+            // The progress bar closes once, after the last cable.
+            Assert.EndsWith("正在放置车站电力电缆…… 完成", status.ToString().TrimEnd());
+            Assert.Single(status.ToString().Split('\n'), l => l.Contains("完成"));
+            AssertPoint(199, 5.8, 12.506, host.Tagged("SSSEquipmentItemType", "Name", "S3").Single().Children[1].CurvePoints()[0]);
             Assert.Empty(host.Tagged("SSSEquipmentItemType", "Name", "S2"));
             var cable = host.Tagged("SSSEquipmentItemType", "Name", "S1").Single();
             Assert.Equal(new[] { "YJV-S1-S1", "YJV-S1", "米" }, new[] { "Id", "Code", "SSSUnit" }.Select(p => Host.Prop(cable, p)));
