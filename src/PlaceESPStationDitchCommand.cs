@@ -511,8 +511,8 @@ namespace milavan.BIMDesign.Electric
                                     var itemcout = 0;
                                     // Racks run from RackStartLeft in steps of RackDistLeft while
                                     // short of the alignment length; a step of zero or less places
-                                    // none.
-                                    while (distanceRack < linearEntityRack.PlanGeometry.Length && ditchModel.RackDistLeft > 0)
+                                    // the first rack only.
+                                    while (distanceRack < linearEntityRack.PlanGeometry.Length)
                                     {
                                         Element elementCell = KSJCell.CreateCellFromLib(cellNameZhijia, DPoint3d.Zero, DMatrix3d.Identity, new DPoint3d(1, 1, 1), true, cellPathZhijia);
                                         if (elementCell != null)
@@ -552,6 +552,8 @@ namespace milavan.BIMDesign.Electric
                                         }
 
                                         distanceRack += ditchModel.RackDistLeft;
+                                        if (ditchModel.RackDistLeft <= 0)
+                                            break;
                                     }
 
                                     // Removing the temporary alignment keeps it from being left in
@@ -574,7 +576,7 @@ namespace milavan.BIMDesign.Electric
                                     LinearEntity2dInPlan linearEntityRack = AlignmentUtil.CreateAlignmentByPointsAndElements(ActiveObjectSpace, Model, mLeftBoomDots, "SubR", @"Alignment\Geom_Baseline");
 
                                     var itemcout = 0;
-                                    while (distanceRack < linearEntityRack.PlanGeometry.Length && ditchModel.RackDistRight > 0)
+                                    while (distanceRack < linearEntityRack.PlanGeometry.Length)
                                     {
                                         Element elementCell = KSJCell.CreateCellFromLib(cellNameZhijia, DPoint3d.Zero, DMatrix3d.Identity, new DPoint3d(1, 1, 1), true, cellPathZhijia);
 
@@ -605,6 +607,8 @@ namespace milavan.BIMDesign.Electric
                                         }
 
                                         distanceRack += ditchModel.RackDistRight;
+                                        if (ditchModel.RackDistRight <= 0)
+                                            break;
                                     }
 
                                     KSJDomainModelManager.DeleteKSJObject(ActiveObjectSpace, linearEntityRack);

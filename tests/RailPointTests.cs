@@ -58,7 +58,7 @@ namespace milavan.BIMDesign.Electric.Tests
         public void PlaceESPStationDitchPlacesDitchesAndDuctsBetweenTheirEquipment()
         {
             var host = Station();
-            // PD1's right racks have no spacing: none are placed.
+            // PD1's right racks have no spacing: only the first is placed.
             host.Db.Tables["power_station_ditch"].Rows[0]["RackTypeRight"] = Lib + "沟支架";
             host.Start();
             host.Keyin("EBDElectricCmd PlaceESPStationDitch");
@@ -70,7 +70,7 @@ namespace milavan.BIMDesign.Electric.Tests
             Assert.Equal(1 + 2 * 2, ditch.Count);
             Assert.Equal(11, host.Elements.Count(e => e.Level == "变电所电缆沟盖板"));
             var racks = host.Tagged("ElectricPrjItemType", "Classification", "电缆");
-            Assert.Equal(new[] { "PD1-L-1", "PD1-L-2", "PD1-L-3", "PD1-L-4", "PD1-L-5" }, racks.Select(e => Host.Prop(e, "Code")));
+            Assert.Equal(new[] { "PD1-L-1", "PD1-L-2", "PD1-L-3", "PD1-L-4", "PD1-L-5", "PD1-R-1" }, racks.Select(e => Host.Prop(e, "Code")));
             Assert.Equal(11 + 1 / length - 0.5, racks[0].Origin.Z, 3);
 
             var pipes = host.Elements.Where(e => e.Kind == "solid" && e.Level == "Default").ToList();
