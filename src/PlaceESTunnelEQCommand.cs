@@ -89,17 +89,16 @@ namespace milavan.BIMDesign.Electric
                 {
                     //获取路线名称
                     string sAlignment = GetRoute(milavanModel.RouteCode);
-                    // A missing route or alignment ends the whole command, not just that tunnel,
-                    // so later tunnels are never placed.
+                    // A missing route or alignment skips just that tunnel.
                     if (string.IsNullOrEmpty(sAlignment))
-                        return;
+                        continue;
 
                     LinearEntity2dInPlan routeMain = null;
                     routeMain = LinearEntityTools.GetLinearEntityFromName(sAlignment, (DgnModel)this.Model) as LinearEntity2dInPlan;
                     if (routeMain == null)
                     {
                         System.Windows.Forms.MessageBox.Show("无路线");
-                        return;
+                        continue;
                     }
                     //放置设备
                     ESTunnelModel eSTunnelModel = new ESTunnelModel();
@@ -134,9 +133,7 @@ namespace milavan.BIMDesign.Electric
                                 if (element != null)
                                 {
                                     // InstHeight is scaled by 0.001, so it is treated as
-                                    // millimetres in master units. pt is shared, so when both a
-                                    // base and equipment are placed the equipment gets the height
-                                    // twice.
+                                    // millimetres in master units.
                                     pt.Z += model.InstHeight * 0.001;
                                     // The element is added before the rotation and the move,
                                     // unlike the station command, which transforms first and then
@@ -160,7 +157,7 @@ namespace milavan.BIMDesign.Electric
                                 Element element = KSJCell.CreateCellFromLib(fileName, DPoint3d.Zero, DMatrix3d.Identity, new DPoint3d(1, 1, 1), true, directory);
                                 if (element != null)
                                 {
-                                    pt.Z += model.InstHeight * 0.001;
+                                    pt.Z = z + model.InstHeight * 0.001;
                                     element.AddToModel();
                                     MSUtil.Rotate(element, 2, DPoint3d.Zero, a + model.EquipmentRotation * Math.PI / 180);
                                     MSUtil.Move(element, pt);

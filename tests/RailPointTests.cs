@@ -96,7 +96,15 @@ namespace milavan.BIMDesign.Electric.Tests
         [Fact]
         public void PlaceTXDianLanRunsTheSectionCableAlongTheFeatureLineWithItsDuct()
         {
-            var host = Station().Start();
+            var host = Station();
+            // L3 changes side in its only segment; L4 in two segments one after the other, the first with a duct.
+            host.Add("power_section_cable", new { cable_no = "L3", route_name = "R1", equipment_no = "箱1", node_station = "K0+300", left_right = 0, rail_point_code = "RP2" });
+            host.Add("power_section_cable", new { cable_no = "L3", route_name = "R1", equipment_no = "箱2", node_station = "K0+600", left_right = 1, rail_point_code = "RP2" });
+            string[] nodes = { "箱1,K0+300,0", ",K0+400,1", ",K0+500,0", "箱2,K0+600,0" };
+            foreach (var row in nodes.Select(r => r.Split(',')))
+                host.Add("power_section_cable", new { cable_no = "L4", route_name = "R1", equipment_no = row[0], node_station = row[1], left_right = int.Parse(row[2]), rail_point_code = "RP2" });
+            host.Db.Tables["power_section_cable"].Select("cable_no = 'L4'")[0]["ditch_type"] = 2;
+            host.Start();
             host.Keyin("EBDElectricCmd PlaceESQuJianShebei");
             host.Keyin("EBDElectricCmd PlaceTXDianLan");
             Assert.Empty(host.Messages);
@@ -111,12 +119,24 @@ namespace milavan.BIMDesign.Electric.Tests
             for (int i = 1; i < expected.Length; i++)
                 length += expected[i - 1].Distance(expected[i]);
             Assert.Equal(System.Math.PI * (0.05 * 0.05 - 0.04 * 0.04) * length, placed[1].Volume, 9);
+
+            // A side change dips 1 under the track between its ends: here the boxes themselves.
+            var l3 = host.Tagged("CommunicationPrjItemType", "Code", "L3").Single().Points;
+            Assert.Equal(4, l3.Count);
+            AssertPoint(300, -3, 12.8, l3[1]);
+            AssertPoint(600, -3, 49, l3[2]);
+            // L4's first side change has no point at K0+400: it keeps box 1's point and no duct.
+            var l4 = host.Tagged("CommunicationPrjItemType", "Code", "L4").Single().Points;
+            AssertPoint(500, -4, 14, l4[2]);
+            AssertPoint(600, -3, 50, l4.Last());
         }
 
         [Fact]
         public void PlaceESTunnelEQPlacesEquipmentBesideTheTunnel()
         {
             var host = Station();
+            // TN3's route has no record: only TN3 is skipped.
+            host.Add("tunnel", new { tunnel_code = "TN3", tunnel_name = "三号隧道", route_code = "RC9", rail_point_code = "RP2" });
             host.Add("tunnel", new { tunnel_code = "TN2", tunnel_name = "二号隧道", route_code = "RC3", rail_point_code = "RP2" });
             host.Add("tunnel_equipment", new { Station = "K0+750", LeftRight = 1, InsideDepth = 1.1, InstHeight = 0.0, EquipmentRotation = 0.0, BaseModelType = "", EQModelType = Lib + "区间箱", tunnel_code = "TN2" });
             host.Start();
@@ -124,9 +144,9 @@ namespace milavan.BIMDesign.Electric.Tests
             Assert.Empty(host.Messages);
             var cells = host.Elements.Where(e => e.Kind == "cell").ToList();
             Assert.Equal(new[] { "区间基础", "区间箱", "区间箱", "区间箱" }, cells.Select(e => e.Name));
-            // Side 2 is 1.1 + 6.9 right of R1; InstHeight is in millimetres, the box gets it on top of the base's.
+            // Side 2 is 1.1 + 6.9 right of R1; InstHeight is in millimetres, the base and the box both stand at it.
             AssertPoint(400, -8, 14.5, cells[0].Origin);
-            AssertPoint(400, -8, 15, cells[1].Origin);
+            AssertPoint(400, -8, 14.5, cells[1].Origin);
             AssertPoint(450, 8, 15.5, cells[2].Origin);
             Assert.Equal(1, cells[2].Matrix.Column(0).Y, 9);
             // On R3 past K0+500 the route heads atan(50 / 500) from X, and so does the box.

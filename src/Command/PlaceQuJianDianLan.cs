@@ -219,9 +219,8 @@ namespace milavan.BIMDesign.Electric.Command
                         DPoint3d beforePt = DPoint3d.Zero;
                         DPoint3d endPt = DPoint3d.Zero;
                         txSegs.Add(seg);
-                        // Side-change segments get no corridor points here. They stay without
-                        // points until the second pass below, so the equipment points inserted
-                        // next are only kept for same-side segments.
+                        // Side-change segments get no corridor points here, only the equipment
+                        // points inserted next. The second pass below sets their points.
                         if (!seg.GuoDuDuan)
                         {
                             // beforePt and endPt are zero here and ignored, because the same-side
@@ -243,14 +242,21 @@ namespace milavan.BIMDesign.Electric.Command
                     {
                         DLDianLanSeg seg = txSegs[i];
                         // A side-change segment needs the last point of the segment before it and
-                        // the first point of the segment after it. A cable whose first or last row
-                        // pair changes side has no such neighbour, so txSegs[i - 1] or txSegs[i +
-                        // 1] is out of range.
+                        // the first point of the segment after it. At the cable's first or last
+                        // segment its own equipment point stands in. Without a point on either side
+                        // it keeps its own points and gets no duct.
                         if (txSegs[i].GuoDuDuan)
                         {
-                            DLDianLanSeg seg_b = txSegs[i - 1];
-                            DLDianLanSeg seg_n = txSegs[i + 1];
-                            SetDianL(ref seg, seg_b.pts.Last(), seg_n.pts.First(), corrs);
+                            DLDianLanSeg seg_b = i > 0 ? txSegs[i - 1] : seg;
+                            DLDianLanSeg seg_n = i < txSegs.Count() - 1 ? txSegs[i + 1] : seg;
+                            if (seg_b.pts.Count > 0 && seg_n.pts.Count > 0)
+                            {
+                                SetDianL(ref seg, seg_b == seg ? seg.pts.First() : seg_b.pts.Last(), seg_n == seg ? seg.pts.Last() : seg_n.pts.First(), corrs);
+                            }
+                            else
+                            {
+                                seg.HasTaoGuan = false;
+                            }
                         }
                     }
                     TX.segs = txSegs;
@@ -763,7 +769,7 @@ namespace milavan.BIMDesign.Electric.Command
             public int TaoGuanLeiX;
             public bool GuoDuDuan;
             public TaoGaunData TaoGuanData;
-            public List<DPoint3d> pts;
+            public List<DPoint3d> pts = new List<DPoint3d>();
             public int CompareTo(object obj)
             {
                 return 0;
