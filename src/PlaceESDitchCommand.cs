@@ -587,10 +587,10 @@ namespace milavan.BIMDesign.Electric
                                 // order of the nodes.
                                 if (pointss.Last().X < pointss.First().X ||
                                     (pointss.Last().Y > pointss.First().Y))
-                                    MSUtil.Rotate(element2, 2, DPoint3d.Zero, -Math.PI / 2 + point3D.TangentDirection);
+                                    MSUtil.Rotate(element2, RotationMode.AROUND_Z, DPoint3d.Zero, -Math.PI / 2 + point3D.TangentDirection);
                                 else
                                 {
-                                    MSUtil.Rotate(element2, 2, DPoint3d.Zero, Math.PI / 2 + point3D.TangentDirection);
+                                    MSUtil.Rotate(element2, RotationMode.AROUND_Z, DPoint3d.Zero, Math.PI / 2 + point3D.TangentDirection);
                                 }
                                 MSUtil.Move(element2, point);
 
@@ -644,10 +644,10 @@ namespace milavan.BIMDesign.Electric
                                 point.Z -= ditchType.wall_height.Value - ditchModel.install_height_right;  //支架的中心面到底板的距离
                                 if (new2DPoint3ds.Last().X < new2DPoint3ds.First().X ||
                                     (new2DPoint3ds.Last().Y > new2DPoint3ds.First().Y))
-                                    MSUtil.Rotate(element2, 2, DPoint3d.Zero, -Math.PI / 2 + point3D.TangentDirection);
+                                    MSUtil.Rotate(element2, RotationMode.AROUND_Z, DPoint3d.Zero, -Math.PI / 2 + point3D.TangentDirection);
                                 else
                                 {
-                                    MSUtil.Rotate(element2, 2, DPoint3d.Zero, Math.PI / 2 + point3D.TangentDirection);
+                                    MSUtil.Rotate(element2, RotationMode.AROUND_Z, DPoint3d.Zero, Math.PI / 2 + point3D.TangentDirection);
                                 }
                                 MSUtil.Move(element2, point);
 

@@ -170,7 +170,7 @@ namespace milavan.BIMDesign.Electric
                             // The cell is created at the origin, so the rotation about Z through
                             // DPoint3d.Zero turns it in place before it is moved. The angle is
                             // negated and converted from degrees to radians, so 90 becomes -π/2.
-                            MSUtil.Rotate(ele, 2, DPoint3d.Zero,
+                            MSUtil.Rotate(ele, RotationMode.AROUND_Z, DPoint3d.Zero,
                                                 -item.InstallAngle * Math.PI / 180);
                             // Copies are spaced along the X axis turned in the XY plane by
                             // CabinetCopyDirection. With a direction of 90 and a distance of 0.8,

@@ -277,7 +277,7 @@ namespace milavan.BIMDesign.Electric
                         // the circular profile lies across the cable path.
                         m_rotation = DMatrix3d.FromColumns(v4, v5, v3);
                         baseStart3.Z = baseStart3.Z + r * 0.5;
-                        Element profileEle = KSJApplication.CreateCircleElement1(baseStart3, r * 0.5, m_rotation, 0);
+                        Element profileEle = KSJApplication.CreateCircleElement1(baseStart3, r * 0.5, m_rotation, CircleCreationType.Center);
                         Element complexele = KSJApplication.CreateComplexLineElement(complexeles);
                         // The path is raised by half the profile radius, which matches the raise
                         // applied to the profile centre above.

@@ -85,7 +85,7 @@ namespace milavan.BIMDesign.Electric
                 NavRailPointObject RailNavRailPPoint = ProjectManager.Instance.ActiveRailPoint;
                 if (RailNavRailPPoint == null)
                     return;
-                NavFileObject RailNavL3File = RailNavRailPPoint.GetNavFileObjectFromActiveDgnFile((milavan.BIMDesign.Core.EBDEnum.CivilTypes)1024);
+                NavFileObject RailNavL3File = RailNavRailPPoint.GetNavFileObjectFromActiveDgnFile(CivilTypes.电力系统);
                 if (RailNavL3File == null)
                     return;
                 if (string.IsNullOrEmpty(RailNavL3File.milavanCode))
@@ -532,7 +532,7 @@ namespace milavan.BIMDesign.Electric
                                             // The cell is turned about Z to the tangent, less a
                                             // quarter turn, before moving it so it rotates about
                                             // its own origin.
-                                            MSUtil.Rotate(elementCell, 2, DPoint3d.Zero, -Math.PI / 2 + linearpt.TangentDirection);
+                                            MSUtil.Rotate(elementCell, RotationMode.AROUND_Z, DPoint3d.Zero, -Math.PI / 2 + linearpt.TangentDirection);
                                             MSUtil.Move(elementCell, pos);
                                             elementCell.AddToModel();
 
@@ -587,7 +587,7 @@ namespace milavan.BIMDesign.Electric
                                             var dAngl = 0.0;
                                             LinearPoint linearpt = AlignmentUtil.GetLinearPointAtThreeDSpace(linearEntityRack, (double)distanceRack, 0, out dAngl);
                                             pos.Z -= ((double)ditchTubeModel.wall_height - (double)ditchModel.install_height_right);
-                                            MSUtil.Rotate(elementCell, 2, DPoint3d.Zero, -Math.PI / 2 + linearpt.TangentDirection);
+                                            MSUtil.Rotate(elementCell, RotationMode.AROUND_Z, DPoint3d.Zero, -Math.PI / 2 + linearpt.TangentDirection);
                                             MSUtil.Move(elementCell, pos);
                                             elementCell.AddToModel();
 
@@ -647,8 +647,8 @@ namespace milavan.BIMDesign.Electric
                                     // The circle's frame has dir as its third column so the
                                     // profile lies across the pipe path for the sweep.
                                     DMatrix3d matx = DMatrix3d.FromColumns(DVector3d.UnitZ, dir.CrossProduct(DVector3d.UnitZ), dir);
-                                    Element circleOut = KSJApplication.SweepProfileAlongPath3(KSJApplication.CreateCircleElement1(startPoint, diameterOut * 0.5, matx, 0), linerEle);
-                                    Element circleInner = KSJApplication.SweepProfileAlongPath3(KSJApplication.CreateCircleElement1(startPoint, diameterinner * 0.5, matx, 0), linerEle);
+                                    Element circleOut = KSJApplication.SweepProfileAlongPath3(KSJApplication.CreateCircleElement1(startPoint, diameterOut * 0.5, matx, CircleCreationType.Center), linerEle);
+                                    Element circleInner = KSJApplication.SweepProfileAlongPath3(KSJApplication.CreateCircleElement1(startPoint, diameterinner * 0.5, matx, CircleCreationType.Center), linerEle);
 
                                     if (circleInner != null && circleOut != null)
                                     {

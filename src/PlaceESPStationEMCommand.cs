@@ -83,7 +83,7 @@ namespace milavan.BIMDesign.Electric
                   return;
                 // Returns quietly when the active design file has no navigation object of this
                 // civil type or no code, so nothing is placed outside a registered file.
-                NavFileObject navFileObjectFromActiveDgnFile = navRailPointObject.GetNavFileObjectFromActiveDgnFile((EBDEnum.CivilTypes)1024);
+                NavFileObject navFileObjectFromActiveDgnFile = navRailPointObject.GetNavFileObjectFromActiveDgnFile(EBDEnum.CivilTypes.电力系统);
                 if (navFileObjectFromActiveDgnFile == null || string.IsNullOrEmpty(navFileObjectFromActiveDgnFile.milavanCode))
                   return;
                 //-------设备不含预制基础坑，满足空间定位模型要求
@@ -302,7 +302,7 @@ namespace milavan.BIMDesign.Electric
                                         // because every cell was created at DPoint3d.Zero.
                                         // Swapping the order would swing the element around the
                                         // origin after it was moved.
-                                        MSUtil.Rotate(e, 2, DPoint3d.Zero, direction + iLeftRight * Math.PI * 0.5);
+                                        MSUtil.Rotate(e, RotationMode.AROUND_Z, DPoint3d.Zero, direction + iLeftRight * Math.PI * 0.5);
                                         MSUtil.Move(e, new DPoint3d(dpoint.X, dpoint.Y, dpoint.Z));
                                         e.AddToModel();
                                     }

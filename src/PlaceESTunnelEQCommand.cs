@@ -75,7 +75,7 @@ namespace milavan.BIMDesign.Electric
                 NavRailPointObject navRailPointObject = ProjectManager.Instance.ActiveRailPoint;
                 if (navRailPointObject == null)
                     return;
-                NavFileObject navFileObjectFromActiveDgnFile = navRailPointObject.GetNavFileObjectFromActiveDgnFile((EBDEnum.CivilTypes)1024);
+                NavFileObject navFileObjectFromActiveDgnFile = navRailPointObject.GetNavFileObjectFromActiveDgnFile(EBDEnum.CivilTypes.电力系统);
                 if (navFileObjectFromActiveDgnFile == null || string.IsNullOrEmpty(navFileObjectFromActiveDgnFile.milavanCode))
                     return;
 
@@ -140,7 +140,7 @@ namespace milavan.BIMDesign.Electric
                                     // adds.
                                     element.AddToModel();
                                     // The tangent direction plus EquipmentRotation, given in degrees.
-                                    MSUtil.Rotate(element, 2, DPoint3d.Zero, a + model.EquipmentRotation * Math.PI / 180);
+                                    MSUtil.Rotate(element, RotationMode.AROUND_Z, DPoint3d.Zero, a + model.EquipmentRotation * Math.PI / 180);
                                     MSUtil.Move(element, pt);
                                 }
                                 else
@@ -159,7 +159,7 @@ namespace milavan.BIMDesign.Electric
                                 {
                                     pt.Z = z + model.InstHeight * 0.001;
                                     element.AddToModel();
-                                    MSUtil.Rotate(element, 2, DPoint3d.Zero, a + model.EquipmentRotation * Math.PI / 180);
+                                    MSUtil.Rotate(element, RotationMode.AROUND_Z, DPoint3d.Zero, a + model.EquipmentRotation * Math.PI / 180);
                                     MSUtil.Move(element, pt);
                                 }
                                 else

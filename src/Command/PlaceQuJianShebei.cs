@@ -36,7 +36,7 @@ namespace milavan.BIMDesign.Electric.Command
     {
       get
       {
-        return "EBDElectricCmd PlaceESQuJianShebei";
+        return COMMAND_STRING;
       }
     }
 
@@ -44,7 +44,7 @@ namespace milavan.BIMDesign.Electric.Command
     {
       get
       {
-        return "EBDElectricCmd PlaceESQuJianShebei";
+        return COMMAND_STRING;
       }
     }
 
@@ -159,7 +159,7 @@ namespace milavan.BIMDesign.Electric.Command
         MSUtil.Move(cmsheBi, origin);
         // angle_with_route is in degrees and is turned into radians here: 90 gives π/2 ≈ 1.5708.
         // The rotation is about the placed origin, so it must come after the move.
-        MSUtil.Rotate(cmsheBi, 2, origin, (double)data.angle_with_route.Value * Math.PI / 180.0);
+        MSUtil.Rotate(cmsheBi, RotationMode.AROUND_Z, origin, (double)data.angle_with_route.Value * Math.PI / 180.0);
         if (cmsheBi != null)
         {
           new ElectricPrjItemType(cmsheBi)
@@ -180,7 +180,7 @@ namespace milavan.BIMDesign.Electric.Command
         Element cell = KSJCell.CreateCellFromLib(modeName1, DPoint3d.Zero, DMatrix3d.Identity, new DPoint3d(1.0, 1.0, 1.0), true, str1);
         MSUtil.Move(cell, origin1);
         // The equipment is turned about P0 by the same angle as the base, so the two stay aligned.
-        MSUtil.Rotate(cell, 2, origin1, (double)data.angle_with_route.Value * Math.PI / 180.0);
+        MSUtil.Rotate(cell, RotationMode.AROUND_Z, origin1, (double)data.angle_with_route.Value * Math.PI / 180.0);
         if (cell != null)
         {
           new ElectricPrjItemType(cell)
@@ -211,7 +211,7 @@ namespace milavan.BIMDesign.Electric.Command
 
 
         MSUtil.Move(cell, origin1);
-        MSUtil.Rotate(cell, 2, origin1, (double)data.angle_with_route.Value * Math.PI / 180.0);
+        MSUtil.Rotate(cell, RotationMode.AROUND_Z, origin1, (double)data.angle_with_route.Value * Math.PI / 180.0);
         if (cell != null)
         {
           new ElectricPrjItemType(cell)

@@ -63,11 +63,6 @@ namespace KSJ.SDK.MstnNet
                 element.Transform(DMatrix3d.Identity, DPoint3d.Zero, new DVector3d(offset.X, offset.Y, offset.Z));
         }
 
-        public static void Rotate(Element element, int mode, DPoint3d pivot, double radians)
-        {
-            Rotate(element, (RotationMode)mode, pivot, radians);
-        }
-
         /// <summary>Turns the element about the Z axis through pivot, counter-clockwise positive.</summary>
         public static void Rotate(Element element, RotationMode mode, DPoint3d pivot, double radians)
         {
