@@ -317,7 +317,7 @@ namespace milavan.BIMDesign.Electric
                                 }
 
                                 //折线上的点，用于创建盖板
-                                var dotsCover = ((LinearElement)line).StrokeByStep(ditchModel.CoverSectionDist,
+                                var dotsCover = line.StrokeByStep(ditchModel.CoverSectionDist,
                                     StrokingByStepMethod.FromStart).GetVertices().ToList();
 
                                 for (int k = 0; k < dotsCover.Count - 1; k++)
@@ -521,14 +521,14 @@ namespace milavan.BIMDesign.Electric
                                             // tag numbers stay consecutive when the library lacks
                                             // the cell.
                                             itemcout += 1;
-                                            DPoint3d pos = AlignmentUtil.GetPointAtThreeDSpace(linearEntityRack, (double)distanceRack, 0);
+                                            DPoint3d pos = AlignmentUtil.GetPointAtThreeDSpace(linearEntityRack, distanceRack, 0);
                                             var dAngl = 0.0;
-                                            LinearPoint linearpt = AlignmentUtil.GetLinearPointAtThreeDSpace(linearEntityRack, (double)distanceRack, 0, out dAngl);
+                                            LinearPoint linearpt = AlignmentUtil.GetLinearPointAtThreeDSpace(linearEntityRack, distanceRack, 0, out dAngl);
 
                                             // The rack drops from the wall top by wall_height less
                                             // the install height, which puts it at
                                             // InstallHeightLeft above the trench floor.
-                                            pos.Z -= ((double)ditchTubeModel.wall_height - (double)ditchModel.InstallHeightLeft);
+                                            pos.Z -= ((double)ditchTubeModel.wall_height - ditchModel.InstallHeightLeft);
                                             // The cell is turned about Z to the tangent, less a
                                             // quarter turn, before moving it so it rotates about
                                             // its own origin.
@@ -583,10 +583,10 @@ namespace milavan.BIMDesign.Electric
                                         if (elementCell != null)
                                         {
                                             itemcout += 1;
-                                            DPoint3d pos = AlignmentUtil.GetPointAtThreeDSpace(linearEntityRack, (double)distanceRack, 0);
+                                            DPoint3d pos = AlignmentUtil.GetPointAtThreeDSpace(linearEntityRack, distanceRack, 0);
                                             var dAngl = 0.0;
-                                            LinearPoint linearpt = AlignmentUtil.GetLinearPointAtThreeDSpace(linearEntityRack, (double)distanceRack, 0, out dAngl);
-                                            pos.Z -= ((double)ditchTubeModel.wall_height - (double)ditchModel.install_height_right);
+                                            LinearPoint linearpt = AlignmentUtil.GetLinearPointAtThreeDSpace(linearEntityRack, distanceRack, 0, out dAngl);
+                                            pos.Z -= ((double)ditchTubeModel.wall_height - ditchModel.install_height_right);
                                             MSUtil.Rotate(elementCell, RotationMode.AROUND_Z, DPoint3d.Zero, -Math.PI / 2 + linearpt.TangentDirection);
                                             MSUtil.Move(elementCell, pos);
                                             elementCell.AddToModel();

@@ -154,7 +154,7 @@ namespace milavan.BIMDesign.Electric
                         mainRoute = true;//该路线是出入场线或联系线
                         // This lookup and the rest of the loop body run for every route, because
                         // only the assignment above depends on the if.
-                        LinearEntity2dInPlan routeLE = LinearEntityTools.GetLinearEntityFromName(routeName, (DgnModel)this.Model) as LinearEntity2dInPlan;
+                        LinearEntity2dInPlan routeLE = LinearEntityTools.GetLinearEntityFromName(routeName, this.Model) as LinearEntity2dInPlan;
                         if (routeLE != null)
                         {
                             #region 放置设备
@@ -346,7 +346,7 @@ namespace milavan.BIMDesign.Electric
                 if (cx < 0)
                 {
                     // Needs at least one main route code.
-                    LinearEntity2dInPlan routeFound = LinearEntityTools.GetLinearEntityFromName(GetRoute(mainRouteCodes[0]), (DgnModel)this.Model) as LinearEntity2dInPlan;
+                    LinearEntity2dInPlan routeFound = LinearEntityTools.GetLinearEntityFromName(GetRoute(mainRouteCodes[0]), this.Model) as LinearEntity2dInPlan;
                     // Station is re-read on the main line once it is found.
                     if (routeFound != null)
                     {
@@ -362,7 +362,7 @@ namespace milavan.BIMDesign.Electric
                 }
                 else
                 {
-                    LinearEntity2dInPlan routeFound = LinearEntityTools.GetLinearEntityFromName(GetRoute(mainRouteCodes[Math.Min(1, mainRouteCodes.Count - 1)]), (DgnModel)this.Model) as LinearEntity2dInPlan;
+                    LinearEntity2dInPlan routeFound = LinearEntityTools.GetLinearEntityFromName(GetRoute(mainRouteCodes[Math.Min(1, mainRouteCodes.Count - 1)]), this.Model) as LinearEntity2dInPlan;
                     if (routeFound != null)
                     {
                         cm = StationEquationTools.GetDistanceFromStationString(routeFound, station);

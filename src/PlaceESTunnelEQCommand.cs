@@ -94,7 +94,7 @@ namespace milavan.BIMDesign.Electric
                         continue;
 
                     LinearEntity2dInPlan routeMain = null;
-                    routeMain = LinearEntityTools.GetLinearEntityFromName(sAlignment, (DgnModel)this.Model) as LinearEntity2dInPlan;
+                    routeMain = LinearEntityTools.GetLinearEntityFromName(sAlignment, this.Model) as LinearEntity2dInPlan;
                     if (routeMain == null)
                     {
                         System.Windows.Forms.MessageBox.Show("无路线");

@@ -116,7 +116,7 @@ namespace milavan.BIMDesign.Electric.Command
     {
       route route = new route();
       if (!route.Exists(route_code))
-        return (route)null;
+        return null;
       route.GetModel(route_code);
       return route;
     }
@@ -143,23 +143,23 @@ namespace milavan.BIMDesign.Electric.Command
         double AltitudeOfAlignment;
         // offset_distance, altitude, relative_altitude and angle_with_route are nullable. A null
         // Value throws, which is caught in PersistForState and stops all remaining records.
-        LinearPoint linearPointAtThreeDspace = AlignmentUtil.GetLinearPointAtThreeDSpace(entity, distanceFromStationString, (double)data.offset_distance.Value, out AltitudeOfAlignment);
+        LinearPoint linearPointAtThreeDspace = AlignmentUtil.GetLinearPointAtThreeDSpace(entity, distanceFromStationString, data.offset_distance.Value, out AltitudeOfAlignment);
         DPoint3d origin = new DPoint3d(linearPointAtThreeDspace.Coordinates.X, linearPointAtThreeDspace.Coordinates.Y, 0.0);
         
         // The altitude 9999 is a marker, compared with a 0.001 tolerance because it is a floating
         // value. When it is set, Z is the alignment altitude plus relative_altitude: alignment
         // altitude 120.5 and relative 2.0 give Z = 122.5. Any other value is used as the absolute
         // Z.
-        if (Math.Abs((double)data.altitude.Value - 9999.0) < 0.001)     //海拔值默认按9999处理,此时取相对海拔值计算;其他值取海拔值				
-          origin.Z = AltitudeOfAlignment + (double)data.relative_altitude.Value;
+        if (Math.Abs(data.altitude.Value - 9999.0) < 0.001)     //海拔值默认按9999处理,此时取相对海拔值计算;其他值取海拔值				
+          origin.Z = AltitudeOfAlignment + data.relative_altitude.Value;
         else					      
-          origin.Z = (double)data.altitude.Value;
+          origin.Z = data.altitude.Value;
         
 	  
         MSUtil.Move(cmsheBi, origin);
         // angle_with_route is in degrees and is turned into radians here: 90 gives π/2 ≈ 1.5708.
         // The rotation is about the placed origin, so it must come after the move.
-        MSUtil.Rotate(cmsheBi, RotationMode.AROUND_Z, origin, (double)data.angle_with_route.Value * Math.PI / 180.0);
+        MSUtil.Rotate(cmsheBi, RotationMode.AROUND_Z, origin, data.angle_with_route.Value * Math.PI / 180.0);
         if (cmsheBi != null)
         {
           new ElectricPrjItemType(cmsheBi)
@@ -180,7 +180,7 @@ namespace milavan.BIMDesign.Electric.Command
         Element cell = KSJCell.CreateCellFromLib(modeName1, DPoint3d.Zero, DMatrix3d.Identity, new DPoint3d(1.0, 1.0, 1.0), true, str1);
         MSUtil.Move(cell, origin1);
         // The equipment is turned about P0 by the same angle as the base, so the two stay aligned.
-        MSUtil.Rotate(cell, RotationMode.AROUND_Z, origin1, (double)data.angle_with_route.Value * Math.PI / 180.0);
+        MSUtil.Rotate(cell, RotationMode.AROUND_Z, origin1, data.angle_with_route.Value * Math.PI / 180.0);
         if (cell != null)
         {
           new ElectricPrjItemType(cell)
@@ -201,17 +201,17 @@ namespace milavan.BIMDesign.Electric.Command
         Element cell = KSJCell.CreateCellFromLib(modeName, DPoint3d.Zero, DMatrix3d.Identity, new DPoint3d(1.0, 1.0, 1.0), true, str2);
         double distanceFromStationString = StationEquationTools.GetDistanceFromStationString(entity, data.equipment_station);
         double AltitudeOfAlignment;
-        LinearPoint linearPointAtThreeDspace = AlignmentUtil.GetLinearPointAtThreeDSpace(entity, distanceFromStationString, (double)data.offset_distance.Value, out AltitudeOfAlignment);
+        LinearPoint linearPointAtThreeDspace = AlignmentUtil.GetLinearPointAtThreeDSpace(entity, distanceFromStationString, data.offset_distance.Value, out AltitudeOfAlignment);
         DPoint3d origin1 = new DPoint3d(linearPointAtThreeDspace.Coordinates.X, linearPointAtThreeDspace.Coordinates.Y, 0.0);
 
-        if (Math.Abs((double)data.altitude.Value - 9999.0) < 0.001)     //海拔值默认按9999处理,此时取相对海拔值计算;其他值取海拔值				
-          origin1.Z = AltitudeOfAlignment + (double)data.relative_altitude.Value;
+        if (Math.Abs(data.altitude.Value - 9999.0) < 0.001)     //海拔值默认按9999处理,此时取相对海拔值计算;其他值取海拔值				
+          origin1.Z = AltitudeOfAlignment + data.relative_altitude.Value;
         else					        
-          origin1.Z = (double)data.altitude.Value;
+          origin1.Z = data.altitude.Value;
 
 
         MSUtil.Move(cell, origin1);
-        MSUtil.Rotate(cell, RotationMode.AROUND_Z, origin1, (double)data.angle_with_route.Value * Math.PI / 180.0);
+        MSUtil.Rotate(cell, RotationMode.AROUND_Z, origin1, data.angle_with_route.Value * Math.PI / 180.0);
         if (cell != null)
         {
           new ElectricPrjItemType(cell)
@@ -235,7 +235,7 @@ namespace milavan.BIMDesign.Electric.Command
       path = "";
       modeName = "";
       string[] strArray = str.Split('\\');
-      modeName = ((IEnumerable<string>)strArray).Last<string>();
+      modeName = strArray.Last();
       // Splits a library-relative path at its last backslash. "Lib\Elec.dgnlib\Cell" gives path
       // "Lib\Elec.dgnlib" and model "Cell". With no backslash, both path and model are the whole
       // string. Replace removes every "\model" occurrence, not only the last one.
