@@ -339,14 +339,13 @@ namespace milavan.BIMDesign.Electric
                                     double gap = 10 * 0.001;
                                     if (layerAndorderWithCableDiameter.TryGetValue(para, out diameters))
                                     {
-                                        int layer = model1.Order - 1;
                                         // elapse is this cable's own slot width: its diameter in
                                         // millimetres, converted to metres, plus the 10 mm gap.
                                         // model2.Order must lie between 1 and 7, because the list
                                         // has exactly seven entries. An Order outside that range
                                         // throws, and the catch below ends the whole run.
                                         elapse = diameters[model2.Order-1] * 0.001 + gap;
-                                        layer = model2.Order - 1;
+                                        int layer = model2.Order - 1;
                                         // The code sums the widths of all slots below this cable's
                                         // Order. An empty slot, with diameter 0, is counted at
                                         // this cable's own width. The result is then centred in
@@ -445,7 +444,6 @@ namespace milavan.BIMDesign.Electric
                                             // The route drops vertically from the start port to Z
                                             // = 0 before it heads to the end port.
                                             startPoint_0.Z = 0;
-                                            Element element0 = KSJApplication.CreateLineElement2(cellStartPoint, startPoint_0);
                                             DVector3d vectorposi = DVector3d.UnitX;
                                             double angle1 = Math.Abs(vectorposi.AngleToXY(endVector).Degrees);
                                             // When the approach direction lies within 45 degrees
@@ -679,8 +677,7 @@ namespace milavan.BIMDesign.Electric
                                 CurveVector curveVector = CurvePathQuery.ElementToCurveVector(element);
                                 if (curveVector != null)
                                 {
-                                    double currentlength = curveVector.SumOfLengths();
-                                    length += currentlength;
+                                    length += curveVector.SumOfLengths();
                                 }
                             }
                             sweptElement.AddToModel();

@@ -78,7 +78,6 @@ namespace milavan.BIMDesign.Electric
         /// <param name="unparsedParams">命令初始化参数</param>
         protected override void ProcessInstallParams(string unparsedParams)
         {
-            bool bRet = string.IsNullOrEmpty(unparsedParams);
         }
 
         /// <summary>
@@ -118,7 +117,6 @@ namespace milavan.BIMDesign.Electric
 
                 List<Element> elements = Session.Instance.GetActiveDgnModel().GetGraphicElements().ToList();
                 List<string> strLog = new List<string>();
-                string strErr = string.Empty;
 
                 List<ESDitchModel> ditchModels = new ESDitchModel().GetESDitchModel(theElectricFile.milavanCode);
 
@@ -308,8 +306,7 @@ namespace milavan.BIMDesign.Electric
                     List< DPoint3d > moveShapes = new List< DPoint3d >();
                     moveShapes.AddRange( firstLinear.StrokeByStep(0.1, StrokingByStepMethod.ByIncrement).GetVertices().ToList() );
 
-                    List<DPoint3d> endMoveShapes = new List<DPoint3d>();
-                    endMoveShapes = endLinear.StrokeByStep(0.1, StrokingByStepMethod.ByIncrement).GetVertices().ToList();
+                    List<DPoint3d> endMoveShapes = endLinear.StrokeByStep(0.1, StrokingByStepMethod.ByIncrement).GetVertices().ToList();
                     // The right offset is reversed so that the left edge followed by the right
                     // edge runs once round the outline, giving a closed, non-crossing profile for
                     // the shape element.
@@ -443,13 +440,9 @@ namespace milavan.BIMDesign.Electric
                         //第一段
                         DPoint3d basePoint1 = pointss.First();
                         DPoint3d tPoint = DPoint3d.Add(basePoint1, directR, 0.12);
-                        DPoint3d tPoint01 = tPoint;
-                        double tPointO4 = 0;
-                        double tPointO5 = 0;
-                        double tPointO6 = -ditchType.wall_height.Value;
                         // The wall profile is a 0.12 wide band from the node level down by
                         // wall_height, offset toward directR.
-                        DPoint3d tPoint1 = tPoint01 + DPoint3d.FromXYZ(tPointO4, tPointO5, tPointO6);
+                        DPoint3d tPoint1 = tPoint + DPoint3d.FromXYZ(0, 0, -ditchType.wall_height.Value);
 
                         DPoint3d tPoint2 = DPoint3d.Add(tPoint1, directR, -0.12);
                         Element shape1 = KSJApplication.SweepProfileAlongPath3(
@@ -469,11 +462,7 @@ namespace milavan.BIMDesign.Electric
                         //第一段的盖板
                         basePoint1.Z -= 0.05;
                         tPoint = DPoint3d.Add(basePoint1, directR, 0.12);
-                        tPoint01 = tPoint;
-                        tPointO4 = 0;
-                        tPointO5 = 0;
-                        tPointO6 = ditchType.cover_base_height.Value;
-                        tPoint1 = tPoint01 + DPoint3d.FromXYZ(tPointO4, tPointO5, tPointO6);
+                        tPoint1 = tPoint + DPoint3d.FromXYZ(0, 0, ditchType.cover_base_height.Value);
                         tPoint2 = DPoint3d.Add(tPoint1, directR, -0.12);
                         shape1 = KSJApplication.SweepProfileAlongPath3(
                             KSJApplication.CreateShapeElement1(new List<DPoint3d>(){
@@ -505,11 +494,7 @@ namespace milavan.BIMDesign.Electric
                         //右侧
                         DPoint3d basePoint1 = new2DPoint3ds.First();
                         DPoint3d tPoint = DPoint3d.Add(basePoint1, directR, 0.12);
-                        DPoint3d tPoint01 = tPoint;
-                        double tPointO4 = 0;
-                        double tPointO5 = 0;
-                        double tPointO6 = -ditchType.wall_height.Value;
-                        DPoint3d tPoint1 = tPoint01 + DPoint3d.FromXYZ(tPointO4, tPointO5, tPointO6);
+                        DPoint3d tPoint1 = tPoint + DPoint3d.FromXYZ(0, 0, -ditchType.wall_height.Value);
 
                         DPoint3d tPoint2 = DPoint3d.Add(tPoint1, directR, -0.12);
                         Element shape1 = KSJApplication.SweepProfileAlongPath3(
@@ -529,11 +514,7 @@ namespace milavan.BIMDesign.Electric
                         //右侧的盖板
                         basePoint1.Z -= 0.05;
                         tPoint = DPoint3d.Add(basePoint1, directR, 0.12);
-                        tPoint01 = tPoint;
-                        tPointO4 = 0;
-                        tPointO5 = 0;
-                        tPointO6 = ditchType.cover_base_height.Value;
-                        tPoint1 = tPoint01 + DPoint3d.FromXYZ(tPointO4, tPointO5, tPointO6);
+                        tPoint1 = tPoint + DPoint3d.FromXYZ(0, 0, ditchType.cover_base_height.Value);
                         tPoint2 = DPoint3d.Add(tPoint1, directR, -0.12);
                         shape1 = KSJApplication.SweepProfileAlongPath3(
                             KSJApplication.CreateShapeElement1(new List<DPoint3d>(){

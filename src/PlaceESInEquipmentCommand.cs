@@ -95,7 +95,6 @@ namespace milavan.BIMDesign.Electric
                 List<Element> allEles = Session.Instance.GetActiveDgnModel().GetGraphicElements().ToList();
 
                 List<string> infoLst = new List<string>();
-                string warnInfo = string.Empty;
 
                 List<ESIndoorModel> lst = (new ESIndoorModel()).GetESIndoorModel(fileObj.milavanCode);
                 if (lst.Count == 0)
@@ -179,17 +178,9 @@ namespace milavan.BIMDesign.Electric
                             DPoint3d newOrigin = DPoint3d.Add(origin, dir, j * item.CabinetCopyDistance);
                             MSUtil.Move(ele, newOrigin);
                             ele.AddToModel();
-                            string Code = item.EquipmentCode + "-" + item.CabinetNo + "-室内机柜" + (j + 1);
-
-                            string Name = string.Empty;
-                            if (namePrts.Length == 2)
-                                Name = namePrts[0];
-                            else
-                                Name = item.CabinetNo;
 
                             ElectricPrjItemType aceType = new ElectricPrjItemType(ele);
-                            // Id repeats the Code built above and numbers copies from 1, for
-                            // example "E1-C3-室内机柜2".
+                            // Id numbers copies from 1, for example "E1-C3-室内机柜2".
                             aceType.Id = item.EquipmentCode + "-" + item.CabinetNo + "-室内机柜" + (j + 1);
                             aceType.Classification = "室内机柜";
                             // When the name entry has the "A-B" form, the whole entry becomes the

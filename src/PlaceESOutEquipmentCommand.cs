@@ -206,7 +206,6 @@ namespace milavan.BIMDesign.Electric
         /// </summary>
         private void PlaceEquipment(List<ESEquipmentModel> equipmentModels)
         {
-            List<Element> equipmentElementList = Session.Instance.GetActiveDgnModel().GetGraphicElements().ToList();
             string info = string.Empty;
             List<string> infoList = new List<string>();
 
@@ -290,8 +289,6 @@ namespace milavan.BIMDesign.Electric
                                 eles.Add(pEle);
                                 // Each anchor gets a 1-based suffix on both Id and Code, for
                                 // example code "ABC-2" for the second one.
-                                string baseNumStr = equipmentModelItem.EquipmentId + "基础" + (index + 1).ToString();
-                                string baseNumCodeStr = equipmentModelItem.EquipmentCode + "-" + (index + 1).ToString();
                                 ElectricPrjItemType item = new ElectricPrjItemType(pEle)
                                 {
                                     Id = equipmentModelItem.EquipmentId + "基础" + (index + 1).ToString(),
@@ -345,8 +342,6 @@ namespace milavan.BIMDesign.Electric
                                 equipmentModelItem.EquipmentCoordinateY + equipmentModelItem.OffsetY,
                                 Level0Point.Z));
                             eles.Add(pEle2);
-                            string supporeFarmId = equipmentModelItem.EquipmentId + "架构";
-                            string supporeFarmCode = equipmentModelItem.EquipmentCode;
                             //附加设备类型
                             ElectricPrjItemType item = new ElectricPrjItemType(pEle2)
                             {
@@ -384,8 +379,6 @@ namespace milavan.BIMDesign.Electric
                                         Level0Point.Z));
                                 pEle2.AddToModel();
                                 eles.Add(pEle2);
-                                string supporeFarmId = equipmentModelItem.EquipmentId + "架构" + (index + 1).ToString();
-                                string supporeFarmCode = equipmentModelItem.EquipmentCode + "-" + (index + 1).ToString();
                                 //附加设备类型
                                 ElectricPrjItemType item = new ElectricPrjItemType(pEle2)
                                 {
@@ -439,9 +432,6 @@ namespace milavan.BIMDesign.Electric
                             SupportZero.Z));
                         eles.Add(pEquip);
 
-                        string equipTypeStr = equipmentModelItem.EquipmentId;
-                        string equipTypeCodeStr = equipmentModelItem.EquipmentCode;
-
                         ElectricPrjItemType item = new ElectricPrjItemType(pEquip)
                         {
                             Id = equipmentModelItem.EquipmentId,
@@ -459,7 +449,6 @@ namespace milavan.BIMDesign.Electric
                         infoList.Add(info);
                     }
                 }
-                string clampStr = string.Empty;
 
 
                 //第一个金具
@@ -505,8 +494,6 @@ namespace milavan.BIMDesign.Electric
                                     MSUtil.Move(pList, pBasePoint);
                                     pList.AddToModel();
                                     eles.Add(pList);
-                                    string clampIdStr = equipmentModelItem.EquipmentId + "金具A-" + index.ToString();
-                                    string clampCodeStr = equipmentModelItem.EquipmentCode + "-" + index.ToString();
                                     //附加设备类型
                                     ElectricPrjItemType item = new ElectricPrjItemType(pList)
                                     {
@@ -563,8 +550,6 @@ namespace milavan.BIMDesign.Electric
                                     MSUtil.Move(pList, pBasePoint);
                                     pList.AddToModel();
                                     eles.Add(pList);
-                                    string clampIdStr = equipmentModelItem.EquipmentId + "金具B-" + index.ToString();
-                                    string clampCodeStr = equipmentModelItem.EquipmentCode + "-" + index.ToString();
                                     //附加设备类型
                                     ElectricPrjItemType item = new ElectricPrjItemType(pList)
                                     {
@@ -615,8 +600,6 @@ namespace milavan.BIMDesign.Electric
                 siteModels2.Sort((a, b) => a.FenceCode.Length != b.FenceCode.Length ? a.FenceCode.Length.CompareTo(b.FenceCode.Length) : a.FenceCode.CompareTo(b.FenceCode));
                 for (int i = 0; i < siteModels2.Count; i++)
                 {
-                    var fenceCode = siteModels2[i].FenceCode;
-                    List<Element> eles = new List<Element>();
                     ESSiteModel siteModelItem = siteModels2[i];
                     DPoint3d pt = new DPoint3d(siteModelItem.FenceCoordinateX, siteModelItem.FenceCoordinateY);
                     ptList.Add(pt);

@@ -37,7 +37,7 @@ namespace milavan.BIMDesign.Electric
 
         protected override void OnExit() { }
 
-        protected override void ProcessInstallParams(string unparsedParams) { string.IsNullOrEmpty(unparsedParams); }
+        protected override void ProcessInstallParams(string unparsedParams) { }
 
         protected override void MoveToNextState() { }
 
@@ -225,8 +225,7 @@ namespace milavan.BIMDesign.Electric
                                     // segment, so consecutive pieces share end points.
                                     p1 = baseEnd;
                                     p2 = endStart;
-                                    string str = "CP0";
-                                    p4 = MSUtil.GetBasePointOfCellByCellName(secondle, str);
+                                    p4 = MSUtil.GetBasePointOfCellByCellName(secondle, "CP0");
                                     p3 = MSUtil.GetBasePointOfCellByCellName(secondle, iCellStr);
                                 }
                                 if (complexeles.Count > 0)
@@ -295,8 +294,7 @@ namespace milavan.BIMDesign.Electric
                                 var curve = Bentley.DgnPlatformNET.Elements.CurvePathQuery.ElementToCurveVector(complextrackele);
                                 if (curve != null)
                                 {
-                                    double length = curve.SumOfLengths();
-                                    usesum = usesum + length;
+                                    usesum = usesum + curve.SumOfLengths();
                                 }
                             }
                             ele.AddToModel();

@@ -92,11 +92,7 @@ namespace milavan.BIMDesign.Electric
                     return;
 
 
-                List<Element> eles = new List<Element>();
-                eles = Session.Instance.GetActiveDgnModel().GetGraphicElements().ToList();
-
                 var errList = new List<string>();
-                var errCode = string.Empty;
 
                 List<ESPStationDitchModel> espStationDitchModels = new ESPStationDitchModel().GetESPStationDitchModel(ProjectManager.Instance.ActiveRailPointCode);
                 List<ESPowerStationModel> espStationModels = new ESPowerStationModel().GetESPowerStationModel(ProjectManager.Instance.ActiveRailPointCode);
@@ -280,8 +276,7 @@ namespace milavan.BIMDesign.Electric
                                 dpts.AddRange(rightCoverElement.StrokeByStep(0.1, StrokingByStepMethod.FromStart).GetVertices().ToList());
 
 
-                                List<DPoint3d> onePlantdpts = new List<DPoint3d>();
-                                onePlantdpts = leftCoverElement.StrokeByStep(2, StrokingByStepMethod.FromStart).GetVertices().ToList();
+                                List<DPoint3d> onePlantdpts = leftCoverElement.StrokeByStep(2, StrokingByStepMethod.FromStart).GetVertices().ToList();
                                 onePlantdpts.Reverse();
                                 dpts.AddRange(onePlantdpts);
 
@@ -637,7 +632,6 @@ namespace milavan.BIMDesign.Electric
                                     // 0.01 the offsets are 0.11, 0 and -0.11.
                                     LinearElement offsetLine = line.GetOffsetElement(dist * 0.5 - (diameterOut) * 0.5 - k * (diameterOut + distOffset));
                                     DPoint3d startPoint = DPoint3d.Zero, endPoint = DPoint3d.Zero;
-                                    DVector3d vec1 = DVector3d.Zero, vec2 = DVector3d.Zero;
                                     offsetLine.GetCurveVector().GetStartEnd(out startPoint, out endPoint);
 
                                     Element linerEle = KSJElementUtil.LinerElementToMS(offsetLine, null);
@@ -704,7 +698,6 @@ namespace milavan.BIMDesign.Electric
         private DPoint3d GetMovePoint(LinearEntity2dInPlan linearEntity2DInPlan, double cx,  string station, List<string> mainRouteCodes, string routeCode, ref double dAngle, double distace = 0.0)
         {
 
-            var spt = DPoint3d.Zero;
             var stationCode = mainRouteCodes.Find(x => x == routeCode);
 
             var dis = StationEquationTools.GetDistanceFromStationString(linearEntity2DInPlan, station);
@@ -771,8 +764,7 @@ namespace milavan.BIMDesign.Electric
         private string GetRoute(string route_code)
         {
             DB.route route = new DB.route();
-            bool bRoute = route.Exists(route_code);
-            if (!bRoute)
+            if (!route.Exists(route_code))
                 return null;
             route.GetModel(route_code);
             return route.route_name;

@@ -54,7 +54,6 @@ namespace milavan.BIMDesign.Electric
 
         protected override void ProcessInstallParams(string unparsedParams)
         {
-            string.IsNullOrEmpty(unparsedParams);
         }
 
         protected override void MoveToNextState()
@@ -140,12 +139,10 @@ namespace milavan.BIMDesign.Electric
 
                 //查找正线路线
                 List<string> noMainRouteCodes = new List<string>();
-                int iNum = -1;
                 // Pairs each code with the name of its own route, so a route without a code
                 // shifts no other route's name.
                 foreach (string routeCode in routeCodesNum)
                 {
-                    iNum++;
                     string routeName = routeModels.Find(x => x.milavanCode == routeCode).Name;
                     bool mainRoute = false;
                     // The flag is set true only when the route is not a main line, so "mainRoute"
@@ -303,7 +300,7 @@ namespace milavan.BIMDesign.Electric
                                         // Swapping the order would swing the element around the
                                         // origin after it was moved.
                                         MSUtil.Rotate(e, RotationMode.AROUND_Z, DPoint3d.Zero, direction + iLeftRight * Math.PI * 0.5);
-                                        MSUtil.Move(e, new DPoint3d(dpoint.X, dpoint.Y, dpoint.Z));
+                                        MSUtil.Move(e, dpoint);
                                         e.AddToModel();
                                     }
                                     KSJProgressBar.UpdateProgressBar(j + 1, "");
@@ -335,8 +332,6 @@ namespace milavan.BIMDesign.Electric
         /// </summary>
         DPoint3d GetMovePoint(LinearEntity2dInPlan linearEntity2DInPlan, double cx, string station, List<string> mainRouteCodes, string routeCode, ref double dAngle, double distace = 0)
         {
-            DPoint3d result = DPoint3d.Zero;
-
             #region 计算偏移量
             string tt = mainRouteCodes.Find(x => x == routeCode);
             double cm = StationEquationTools.GetDistanceFromStationString(linearEntity2DInPlan, station);
@@ -379,8 +374,7 @@ namespace milavan.BIMDesign.Electric
             double zx = 0;
             LinearPoint linearPointMain = AlignmentUtil.GetLinearPointAtThreeDSpace(routeMain, cm, cx, out zx);
             dAngle = linearPointMain.TangentDirection;
-            result = AlignmentUtil.GetPointAtThreeDSpace(routeMain, cm, cx);
-            return result;
+            return AlignmentUtil.GetPointAtThreeDSpace(routeMain, cm, cx);
         }
     
         /// <summary>

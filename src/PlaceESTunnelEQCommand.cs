@@ -52,7 +52,6 @@ namespace milavan.BIMDesign.Electric
 
         protected override void ProcessInstallParams(string unparsedParams)
         {
-            string.IsNullOrEmpty(unparsedParams);
         }
 
         protected override void MoveToNextState()
@@ -93,8 +92,7 @@ namespace milavan.BIMDesign.Electric
                     if (string.IsNullOrEmpty(sAlignment))
                         continue;
 
-                    LinearEntity2dInPlan routeMain = null;
-                    routeMain = LinearEntityTools.GetLinearEntityFromName(sAlignment, this.Model) as LinearEntity2dInPlan;
+                    LinearEntity2dInPlan routeMain = LinearEntityTools.GetLinearEntityFromName(sAlignment, this.Model) as LinearEntity2dInPlan;
                     if (routeMain == null)
                     {
                         System.Windows.Forms.MessageBox.Show("无路线");

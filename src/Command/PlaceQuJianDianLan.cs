@@ -91,18 +91,16 @@ namespace milavan.BIMDesign.Electric.Command
 
         private TaoGaunData GetOneTaoGaunFormNum(int num)
         {
-            return AllTaoGuanDatas.Find((obj) => { if (obj.num == num) return true; return false; });
+            return AllTaoGuanDatas.Find(obj => obj.num == num);
         }
         private List<DLDianLan> GetTXs(string railcode, List<ElectricPrjItemType> models, List<Corridor> corrs)
         {
             power_section_cable cab = new power_section_cable();
             string where = $"rail_point_code = '{(railcode ?? string.Empty).Replace("'", "''")}' ";
             DataTable dt = cab.GetList(where).Tables[0];
-            List<string> code = new List<string>();
-            code.Add("cable_no");
             // Taking the distinct cable_no values gives one DLDianLan per cable. The rows for each
             // cable are then read back in table order.
-            DataTable CodeDt = dt.DefaultView.ToTable(true, code.ToArray());
+            DataTable CodeDt = dt.DefaultView.ToTable(true, "cable_no");
 
             List<DLDianLan> Txs = new List<DLDianLan>();
             foreach (DataRow diandr in CodeDt.Rows)
@@ -194,26 +192,15 @@ namespace milavan.BIMDesign.Electric.Command
                                 seg.EL = true;
                         }
                         //获取涵管类型
-                        bool isTaogan = false;
                         // -9999 marks "no duct type". A blank ditch_type keeps it, and SetDianL
                         // then skips the duct lookup.
                         seg.TaoGuanLeiX = -9999;
                         if (!string.IsNullOrEmpty(fir["ditch_type"].ToString()))
                         {
-                            int tgLX = int.Parse(fir["ditch_type"].ToString());
-                            seg.TaoGuanLeiX = tgLX;
+                            seg.TaoGuanLeiX = int.Parse(fir["ditch_type"].ToString());
                         }
-                        if (seg.TaoGuanLeiX != -9999)
-                        {
-                            isTaogan = true;
-                        }
-                        bool isguodu = false;
-                        if (seg.SL != seg.EL)
-                        {
-                            isguodu = true;
-                        }
-                        seg.HasTaoGuan = isTaogan;
-                        seg.GuoDuDuan = isguodu;
+                        seg.HasTaoGuan = seg.TaoGuanLeiX != -9999;
+                        seg.GuoDuDuan = seg.SL != seg.EL;
                         seg.StartDis = sDis;
                         seg.EndDis = eDis;
                         DPoint3d beforePt = DPoint3d.Zero;
@@ -394,7 +381,6 @@ namespace milavan.BIMDesign.Electric.Command
         private void GetAllRoute(string railpoint)
         {
             List<route> routes = new List<route>();
-            routes.Clear();
             rail_point rail = new rail_point();
             rail.GetModel(railpoint);
             if (!rail.Exists(railpoint))
@@ -414,12 +400,7 @@ namespace milavan.BIMDesign.Electric.Command
         }
         private route GetRoute(string route_code)
         {
-            return allRoute.Find((obj) =>
-            {
-                if (obj.route_code == route_code)
-                    return true;
-                return false;
-            });
+            return allRoute.Find(obj => obj.route_code == route_code);
         }
 
         List<route> allRoute = new List<route>();
@@ -663,7 +644,6 @@ namespace milavan.BIMDesign.Electric.Command
             if (alignment.ParentActiveProfile == null)
             {
                 LineString3d lineString3d = alignment.GetStrokedGeometry(0.01);
-                List<DPoint3d> list = lineString3d.GetVertices().ToList();
                 groundElevation = lineString3d.ProfileDefinition.GetYAtX(distance);
             }
             else
@@ -697,11 +677,9 @@ namespace milavan.BIMDesign.Electric.Command
             var eP = plan.BaseGeometry.GetPointAtDistanceOffset(edis, 0);
             var sfoot = line.BaseGeometry.ProjectPointOnPerpendicular(sP.Coordinates);
             var efoot = line.BaseGeometry.ProjectPointOnPerpendicular(eP.Coordinates);
-            var sh = GetPointAtThreeDSpace(line, sfoot.DistanceAlong, 0);
-            var eh = GetPointAtThreeDSpace(line, efoot.DistanceAlong, 0);
 
             // The end is trimmed first and the start second. This way the start foot is still on
-            // the shortened geometry. Note that sh and eh above are worked out but not used.
+            // the shortened geometry.
             var part = line.BaseGeometry.ExtendOrTrimEndByPoint(efoot.Coordinates);
             if (part == null)
             {
@@ -732,7 +710,7 @@ namespace milavan.BIMDesign.Electric.Command
         {
 
             // This matches on Name. When several items share a name, the first one wins.
-            return boxs.Find((x) => { if (x.Name == box_no) return true; return false; });
+            return boxs.Find(x => x.Name == box_no);
 
         }
         /// <summary>

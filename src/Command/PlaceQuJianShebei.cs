@@ -54,7 +54,6 @@ namespace milavan.BIMDesign.Electric.Command
 
     protected override void ProcessInstallParams(string unparsedParams)
     {
-      string.IsNullOrEmpty(unparsedParams);
     }
 
     protected override void MoveToNextState()
@@ -123,10 +122,9 @@ namespace milavan.BIMDesign.Electric.Command
 
     private void Place(power_section_equipment data)
     {
-      LinearEntity2dInPlan entity;
       // A record whose route has no matching plan alignment in this model is skipped without any
       // message.
-      entity = LinearEntityTools.GetLinearEntityFromName(data.route_name, this.Model) as LinearEntity2dInPlan;
+      LinearEntity2dInPlan entity = LinearEntityTools.GetLinearEntityFromName(data.route_name, this.Model) as LinearEntity2dInPlan;
       if (entity == null)
         return;
       if (!string.IsNullOrEmpty(data.base_model))
@@ -232,8 +230,6 @@ namespace milavan.BIMDesign.Electric.Command
     /// <param name="modeName"></param>
     public void GetpathAndModel(string str, out string path, out string modeName)
     {
-      path = "";
-      modeName = "";
       string[] strArray = str.Split('\\');
       modeName = strArray.Last();
       // Splits a library-relative path at its last backslash. "Lib\Elec.dgnlib\Cell" gives path
