@@ -143,11 +143,11 @@ namespace milavan.BIMDesign.Electric
                     // CabinetType is a path relative to the template directory. The file name part
                     // becomes the cell name and the directory part becomes the library that is
                     // attached.
-                    string tempPath = EBDSystem.Instance.DgnlibTempaltePath + @"\" + item.CabinetType;
+                    string libraryPath = EBDSystem.Instance.DgnlibTempaltePath + @"\" + item.CabinetType;
 
-                    string path = Path.GetFileName(tempPath);
-                    tempPath = Path.GetDirectoryName(tempPath);
-                    KSJCell.AttachLibrary(tempPath);
+                    string cellName = Path.GetFileName(libraryPath);
+                    libraryPath = Path.GetDirectoryName(libraryPath);
+                    KSJCell.AttachLibrary(libraryPath);
 
 
                     // The cabinet origin is the room cell's base point plus the row's X/Y offset,
@@ -157,8 +157,8 @@ namespace milavan.BIMDesign.Electric
                     string[] names = item.CabinetName.Split('/');
                     for (int j = 0; j < item.CabinetCopyNum; j++)
                     {
-                        Element ele = KSJCell.CreateCellFromLib(path, DPoint3d.Zero, DMatrix3d.Identity,
-                                                                  new DPoint3d(1, 1, 1), true, tempPath);
+                        Element ele = KSJCell.CreateCellFromLib(cellName, DPoint3d.Zero, DMatrix3d.Identity,
+                                                                  new DPoint3d(1, 1, 1), true, libraryPath);
                         if (ele != null)
                         {
                             // Each copy takes its own entry of the '/'-separated names; copies past

@@ -479,23 +479,23 @@ namespace milavan.BIMDesign.Electric
                                 MathUtility.DoubleUnEqual(pBasePoint.Y, 0, 0.001) ||
                                 MathUtility.DoubleUnEqual(pBasePoint.Z, 0, 0.001))
                             {
-                                Element pList = KSJCell.CreateCellFromLib(fileName, DPoint3d.Zero,
+                                Element pClamp = KSJCell.CreateCellFromLib(fileName, DPoint3d.Zero,
                                 DMatrix3d.Identity, new DPoint3d(1, 1, 1), true,
                                 basePath);
-                                if (pList != null)
+                                if (pClamp != null)
                                 {
                                     // Clamps get the same rotation as the equipment, applied at
                                     // the origin before they are moved onto the point.
-                                    MSUtil.Rotate(pList, RotationMode.AROUND_Z,
+                                    MSUtil.Rotate(pClamp, RotationMode.AROUND_Z,
                                         DPoint3d.Zero, Math.PI * equipmentModelItem.Rotation / 180);
                                     // The base point is read from the already rotated and placed
                                     // equipment, so it is a world position and no further offset
                                     // is added.
-                                    MSUtil.Move(pList, pBasePoint);
-                                    pList.AddToModel();
-                                    eles.Add(pList);
+                                    MSUtil.Move(pClamp, pBasePoint);
+                                    pClamp.AddToModel();
+                                    eles.Add(pClamp);
                                     //附加设备类型
-                                    ElectricPrjItemType item = new ElectricPrjItemType(pList)
+                                    ElectricPrjItemType item = new ElectricPrjItemType(pClamp)
                                     {
                                         Id = equipmentModelItem.EquipmentId + "金具A-" + index.ToString(),
                                         Classification = "母线",
@@ -540,18 +540,18 @@ namespace milavan.BIMDesign.Electric
                                 MathUtility.DoubleUnEqual(pBasePoint.Y, 0, 0.001) ||
                                 MathUtility.DoubleUnEqual(pBasePoint.Z, 0, 0.001))
                             {
-                                Element pList = KSJCell.CreateCellFromLib(fileName, DPoint3d.Zero,
+                                Element pClamp = KSJCell.CreateCellFromLib(fileName, DPoint3d.Zero,
                                 DMatrix3d.Identity, new DPoint3d(1, 1, 1), true,
                                 basePath);
-                                if (pList != null)
+                                if (pClamp != null)
                                 {
-                                    MSUtil.Rotate(pList, RotationMode.AROUND_Z,
+                                    MSUtil.Rotate(pClamp, RotationMode.AROUND_Z,
                                         DPoint3d.Zero, Math.PI * equipmentModelItem.Rotation / 180);
-                                    MSUtil.Move(pList, pBasePoint);
-                                    pList.AddToModel();
-                                    eles.Add(pList);
+                                    MSUtil.Move(pClamp, pBasePoint);
+                                    pClamp.AddToModel();
+                                    eles.Add(pClamp);
                                     //附加设备类型
-                                    ElectricPrjItemType item = new ElectricPrjItemType(pList)
+                                    ElectricPrjItemType item = new ElectricPrjItemType(pClamp)
                                     {
                                         Id = equipmentModelItem.EquipmentId + "金具B-" + index.ToString(),
                                         Classification = "母线",
@@ -618,9 +618,9 @@ namespace milavan.BIMDesign.Electric
                 ESSiteModel doorSiteModel = siteModels.Find(x => x.Name == "大门");
                 if (doorSiteModel != null)
                 {
-                    string barbweereExplicitKnifeBasePath = EBDSystem.Instance.DgnlibTempaltePath + "\\滚龙刺丝.dgnlib";
-                    string barbwereExplicitKnightFileName = "滚龙刺丝";
-                    KSJCell.AttachLibrary(barbweereExplicitKnifeBasePath);
+                    string razorWireLibraryPath = EBDSystem.Instance.DgnlibTempaltePath + "\\滚龙刺丝.dgnlib";
+                    string razorWireCellName = "滚龙刺丝";
+                    KSJCell.AttachLibrary(razorWireLibraryPath);
                     DPoint3d doorPt = new DPoint3d(doorSiteModel.FenceCoordinateX, doorSiteModel.FenceCoordinateY, 0);
                     // Wall thickness in model units. It also sets the corner overlap and the gate
                     // clearance.
@@ -713,7 +713,7 @@ namespace milavan.BIMDesign.Electric
                                 p2
                             };
                             List<Element> wallElements = new List<Element>();
-                            double wallArea = 0;
+                            double wallVolume = 0;
                             // Stepping by 2 builds only p1→doorPt1 and doorPt2→p2, which leaves
                             // the gate opening free of wall.
                             for (int j = 0; j < ptList2.Count - 1; j += 2)
@@ -767,8 +767,8 @@ namespace milavan.BIMDesign.Electric
                                     double dis = p11.Distance(p22);
                                     for (double dis1 = 0.199; dis1 < dis; dis1 = dis1 + 0.199)
                                     {
-                                        Element cell = KSJCell.CreateCellFromLib(barbwereExplicitKnightFileName, DPoint3d.Zero, DMatrix3d.Identity, new DPoint3d(1, 1, 1), true,
-                                barbweereExplicitKnifeBasePath);
+                                        Element cell = KSJCell.CreateCellFromLib(razorWireCellName, DPoint3d.Zero, DMatrix3d.Identity, new DPoint3d(1, 1, 1), true,
+                                razorWireLibraryPath);
                                         if (cell != null)
                                         {
                                             MSUtil.Rotate(cell, RotationMode.AROUND_Z, DPoint3d.Zero, angle);
@@ -781,7 +781,7 @@ namespace milavan.BIMDesign.Electric
                                         }
                                     }
                                     // Adds up wall volumes, tagged in cubic metres.
-                                    wallArea = wallArea + KSJElement.CalcElementVolume(pWall);
+                                    wallVolume = wallVolume + KSJElement.CalcElementVolume(pWall);
                                 }
                             }
                             // The two wall pieces are added only through this "wq" cell, not on
@@ -807,7 +807,7 @@ namespace milavan.BIMDesign.Electric
                                         Classification = "场地",
                                         Code = curFenceModel.FenceCode,
                                         Name = "围墙",
-                                        ESNum = wallArea.ToString("f1"),
+                                        ESNum = wallVolume.ToString("f1"),
                                         ESUnit = "立方米",
                                     };
                                     item.Attach();
@@ -840,8 +840,8 @@ namespace milavan.BIMDesign.Electric
                                 double dis = p1.Distance(p2);
                                 for (double dis1 = 0.199; dis1 < dis; dis1 = dis1 + 0.199)
                                 {
-                                    Element cell = KSJCell.CreateCellFromLib(barbwereExplicitKnightFileName, DPoint3d.Zero, DMatrix3d.Identity, new DPoint3d(1, 1, 1), true,
-                                    barbweereExplicitKnifeBasePath);
+                                    Element cell = KSJCell.CreateCellFromLib(razorWireCellName, DPoint3d.Zero, DMatrix3d.Identity, new DPoint3d(1, 1, 1), true,
+                                    razorWireLibraryPath);
                                     if (cell != null)
                                     {
                                         MSUtil.Rotate(cell, RotationMode.AROUND_Z, DPoint3d.Zero, angle);
@@ -854,14 +854,14 @@ namespace milavan.BIMDesign.Electric
                                 ESSiteModel curFenceModel = siteModels2.Find(x => x.FenceCode == (i + 1).ToString());
                                 if (curFenceModel != null)
                                 {
-                                    double area = KSJElement.CalcElementVolume(pWall);
+                                    double volume = KSJElement.CalcElementVolume(pWall);
                                     ElectricPrjItemType item = new ElectricPrjItemType(pWall)
                                     {
                                         Id = curFenceModel.FenceId,
                                         Classification = "场地",
                                         Code = curFenceModel.FenceCode,
                                         Name = "围墙",
-                                        ESNum = area.ToString("f1"),
+                                        ESNum = volume.ToString("f1"),
                                         ESUnit = "立方米",
                                     };
                                     item.Attach();
