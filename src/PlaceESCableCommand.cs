@@ -77,13 +77,13 @@ namespace milavan.BIMDesign.Electric
             {
                 NavRailPointObject navObj = ProjectManager.Instance.ActiveRailPoint;
                 if (navObj == null) return;
-                NavFileObject ReferenceNavFilemObj = navObj.GetNavFileObjectFromActiveDgnFile(EBDEnum.CivilTypes.Electric);
+                NavFileObject navFileObj = navObj.GetNavFileObjectFromActiveDgnFile(EBDEnum.CivilTypes.Electric);
                 // Without an active rail point or a project code for the current file, the command
                 // does nothing.
-                if (ReferenceNavFilemObj == null || string.IsNullOrEmpty(ReferenceNavFilemObj.milavanCode)) return;
+                if (navFileObj == null || string.IsNullOrEmpty(navFileObj.milavanCode)) return;
 
                 ESCableModel electricCableModel = new ESCableModel();
-                List<ESCableModel> pModels = electricCableModel.GetESCableModel(ReferenceNavFilemObj.milavanCode);
+                List<ESCableModel> pModels = electricCableModel.GetESCableModel(navFileObj.milavanCode);
                 if (pModels.Count == 0) return;
                 List<ElectricPrjItemType> electricPrjItemTypes = new List<ElectricPrjItemType>();
                 // All item types are read once, before any deletion, and every lookup below
@@ -112,7 +112,7 @@ namespace milavan.BIMDesign.Electric
                 // Builds the slot table from a fresh query of the same project code. The table
                 // holds one entry per side ("L-" or "R-"), each with seven diameters indexed by
                 // Order - 1.
-                ESCableRank(pModels[0].GetESCableModel(ReferenceNavFilemObj.milavanCode), ref layerAndorderWithCableDiameter);
+                ESCableRank(pModels[0].GetESCableModel(navFileObj.milavanCode), ref layerAndorderWithCableDiameter);
 
                 foreach(var text in texts)
                 {
@@ -153,10 +153,9 @@ namespace milavan.BIMDesign.Electric
                             cpPoint = MSUtil.GetBasePointOfCellByCellName(ele1, "CP0");
                         }
 
-                        // Despite its name, this value is the full diameter in metres.
                         // CableDiameter is in millimetres, so 50 mm gives 0.05, and the profile
                         // circle below uses half of it.
-                        double radius = models[0].CableDiameter * 0.001;
+                        double diameter = models[0].CableDiameter * 0.001;
 
                         DPoint3d previousStartPoint = DPoint3d.Zero;
                         DPoint3d previousEndPoint = DPoint3d.Zero;
@@ -660,13 +659,13 @@ namespace milavan.BIMDesign.Electric
                         // The circular profile sits at the first port, raised by its own radius.
                         // The path below is raised by the same amount, so the solid rests on the
                         // route instead of being centred on it.
-                        previousStartPoint.Z += radius * 0.5;
-                        Element pCycloid = KSJApplication.CreateCircleElement1(previousStartPoint, radius * 0.5, dMatrix3d, CircleCreationType.Center);
+                        previousStartPoint.Z += diameter * 0.5;
+                        Element pCircle = KSJApplication.CreateCircleElement1(previousStartPoint, diameter * 0.5, dMatrix3d, CircleCreationType.Center);
                         Element complexString = KSJApplication.CreateComplexLineElement(lineElements);
-                        MSUtil.Move(complexString, new DPoint3d(0, 0, radius * 0.5));
+                        MSUtil.Move(complexString, new DPoint3d(0, 0, diameter * 0.5));
                         // The path string is kept in the model alongside the solid.
                         complexString.AddToModel();
-                        Element sweptElement = KSJApplication.SweepProfileAlongPath3(pCycloid, complexString);
+                        Element sweptElement = KSJApplication.SweepProfileAlongPath3(pCircle, complexString);
                         if (sweptElement != null)
                         {
                             // The length is summed from the individual segment curves, not from

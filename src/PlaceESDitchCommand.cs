@@ -124,9 +124,9 @@ namespace milavan.BIMDesign.Electric
 
                 Element foundationRefElement = null;
                 List<ElectricPrjItemType> itemTypes = new List<ElectricPrjItemType>();
-                foreach ( var page in KSJItemType.FindAllInstance<ElectricPrjItemType>(Session.Instance.GetActiveDgnModel()) )
+                foreach ( var instance in KSJItemType.FindAllInstance<ElectricPrjItemType>(Session.Instance.GetActiveDgnModel()) )
                 {
-                    ElectricPrjItemType ditem = new ElectricPrjItemType(page);
+                    ElectricPrjItemType ditem = new ElectricPrjItemType(instance);
                     ditem.Detach();
                     itemTypes.Add(ditem);
                 }

@@ -131,16 +131,16 @@ namespace milavan.BIMDesign.Electric
                 {
                     if (bModified)
                     {
-                        bool bexistmodifed = false;
+                        bool bExistModified = false;
                         foreach (ESPStationCableModel usemodel in usemodels)
                         {
                             if (usemodel.is_modified == 1)//判断有修改的元素。
                             {
-                                bexistmodifed = true;
+                                bExistModified = true;
                                 break;
                             }
                         }
-                        if (!bexistmodifed)
+                        if (!bExistModified)
                             continue;
                     }
                     //根据编号升序排序
@@ -154,7 +154,7 @@ namespace milavan.BIMDesign.Electric
                     DPoint3d baseStart3 = DPoint3d.Zero,
                              endStart = DPoint3d.Zero,
                              baseEnd = DPoint3d.Zero;
-                    Element prevelenet = null;
+                    Element prevElement = null;
                     DMatrix3d m_rotation = DMatrix3d.Identity;
                     DPoint3d startToEndCenter = DPoint3d.Zero;
                     List<Element> complexeles = new List<Element>();
@@ -165,8 +165,8 @@ namespace milavan.BIMDesign.Electric
                         num++;
                         // If no equipment matches equipment_code, the element from the previous
                         // step is used as the start.
-                        Element firstele = prevelenet;
-                        Element secondle = null;
+                        Element firstele = prevElement;
+                        Element secondEle = null;
                         ElectricPrjItemType firstargitem = list.Find(x => x.Code == model1.equipment_code && x.Classification == "设备");
                         if (firstargitem != null)
                         {
@@ -174,13 +174,13 @@ namespace milavan.BIMDesign.Electric
                         }
                         // cable_side 0 looks up the ditch by Name. For other values the code
                         // builds a "-L" or "R" suffix and collects matches, but the loop over them
-                        // is empty, so secondle stays null and no segment is made for that record.
+                        // is empty, so secondEle stays null and no segment is made for that record.
                         if (model1.cable_side == 0)
                         {
                             ElectricPrjItemType dlargitem = list.Find(x => x.Name == model1.ditch_code);
                             if (dlargitem != null)
                             {
-                                secondle = dlargitem.ItemTypeElement;
+                                secondEle = dlargitem.ItemTypeElement;
                             }
                         }
                         else
@@ -195,7 +195,7 @@ namespace milavan.BIMDesign.Electric
                             {
                             }
                         }
-                        if (firstele != null && secondle != null)
+                        if (firstele != null && secondEle != null)
                         {
                             string iCellStr = string.Empty, jCellStr = string.Empty;
                             // On the first record that is drawn the start port is chosen on the
@@ -215,9 +215,9 @@ namespace milavan.BIMDesign.Electric
                                 if (complexeles.Count == 0)
                                 {
                                     p1 = MSUtil.GetBasePointOfCellByCellName(firstele, "CP0");
-                                    p4 = MSUtil.GetBasePointOfCellByCellName(secondle, "CP0");
+                                    p4 = MSUtil.GetBasePointOfCellByCellName(secondEle, "CP0");
                                     p2 = MSUtil.GetBasePointOfCellByCellName(firstele, jCellStr);
-                                    p3 = MSUtil.GetBasePointOfCellByCellName(secondle, iCellStr);
+                                    p3 = MSUtil.GetBasePointOfCellByCellName(secondEle, iCellStr);
                                 }
                                 else
                                 {
@@ -225,8 +225,8 @@ namespace milavan.BIMDesign.Electric
                                     // segment, so consecutive pieces share end points.
                                     p1 = baseEnd;
                                     p2 = endStart;
-                                    p4 = MSUtil.GetBasePointOfCellByCellName(secondle, "CP0");
-                                    p3 = MSUtil.GetBasePointOfCellByCellName(secondle, iCellStr);
+                                    p4 = MSUtil.GetBasePointOfCellByCellName(secondEle, "CP0");
+                                    p3 = MSUtil.GetBasePointOfCellByCellName(secondEle, iCellStr);
                                 }
                                 if (complexeles.Count > 0)
                                     p1.Z = p2.Z;
@@ -264,7 +264,7 @@ namespace milavan.BIMDesign.Electric
                             }
 
                             KSJProgressBar.UpdateProgressBar(num, model1.cable_no);
-                            prevelenet = secondle;
+                            prevElement = secondEle;
                         }
                     }
                         // After the last record the profile is swept once along the whole path.
