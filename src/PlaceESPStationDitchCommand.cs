@@ -82,13 +82,13 @@ namespace milavan.BIMDesign.Electric
         {
             try
             {
-                NavRailPointObject RailNavRailPPoint = ProjectManager.Instance.ActiveRailPoint;
-                if (RailNavRailPPoint == null)
+                NavRailPointObject railPoint = ProjectManager.Instance.ActiveRailPoint;
+                if (railPoint == null)
                     return;
-                NavFileObject RailNavL3File = RailNavRailPPoint.GetNavFileObjectFromActiveDgnFile(CivilTypes.电力系统);
-                if (RailNavL3File == null)
+                NavFileObject fileObj = railPoint.GetNavFileObjectFromActiveDgnFile(CivilTypes.电力系统);
+                if (fileObj == null)
                     return;
-                if (string.IsNullOrEmpty(RailNavL3File.milavanCode))
+                if (string.IsNullOrEmpty(fileObj.milavanCode))
                     return;
 
 
@@ -225,17 +225,17 @@ namespace milavan.BIMDesign.Electric
                                 // negative side of the centre line; stroking at 2 m gives its
                                 // vertices, and Distinct drops repeated end points so the wall
                                 // line has no zero-length segments.
-                                var offsetLineltline = line.GetOffsetElement(-ditchTubeModel.inside_width * 0.5);
-                                rightCovertTopSurface.AddRange(offsetLineltline.StrokeByStep(2, StrokingByStepMethod.FromStart).GetVertices().ToList());
-                                rightOffSetElements.Add(offsetLineltline);
+                                var rightOffsetLine = line.GetOffsetElement(-ditchTubeModel.inside_width * 0.5);
+                                rightCovertTopSurface.AddRange(rightOffsetLine.StrokeByStep(2, StrokingByStepMethod.FromStart).GetVertices().ToList());
+                                rightOffSetElements.Add(rightOffsetLine);
 
                                 rightCovertTopSurface = rightCovertTopSurface.Distinct().ToList();
 
                                 ///沟槽左侧盖板顶面的点
                                 var leftCovertTopSurface = new List<DPoint3d>();
 
-                                var offsetLinelrline = line.GetOffsetElement(ditchTubeModel.inside_width * 0.5);
-                                leftCovertTopSurface.AddRange(offsetLinelrline.StrokeByStep(2, StrokingByStepMethod.FromStart).GetVertices().ToList());
+                                var leftOffsetLine = line.GetOffsetElement(ditchTubeModel.inside_width * 0.5);
+                                leftCovertTopSurface.AddRange(leftOffsetLine.StrokeByStep(2, StrokingByStepMethod.FromStart).GetVertices().ToList());
                                 // The centre line itself, not the left offset line, is added here;
                                 // rightOffSetElements is not read further on.
                                 rightOffSetElements.Add(line);
@@ -299,16 +299,16 @@ namespace milavan.BIMDesign.Electric
 
                                 MSUtil.Move(surface, (DPoint3d)(pt1 - pt));
 
-                                Element weakSurface = KSJApplication.SweepProfileAlongPath3(surface, ele);
-                                if (weakSurface != null)
+                                Element baseSolid = KSJApplication.SweepProfileAlongPath3(surface, ele);
+                                if (baseSolid != null)
                                 {
-                                    weakSurface.AddToModel();
+                                    baseSolid.AddToModel();
 
                                     // The level is looked up, not created, so when the design file
                                     // lacks it the element stays on the active level.
-                                    LevelHandle level_chaoxiandihui = LevelUtil.FindLevelByName("变电所电缆沟");
-                                    if (level_chaoxiandihui != null)
-                                        KSJElementUtil.SetLevelToElement(level_chaoxiandihui, weakSurface);
+                                    LevelHandle level = LevelUtil.FindLevelByName("变电所电缆沟");
+                                    if (level != null)
+                                        KSJElementUtil.SetLevelToElement(level, baseSolid);
                                 }
 
                                 //折线上的点，用于创建盖板
@@ -359,41 +359,41 @@ namespace milavan.BIMDesign.Electric
 
                                 }
 
-                                var mRightBoomDots = new List<DPoint3d>();
+                                var rightWallDots = new List<DPoint3d>();
 
-                                var mLeftBoomDots = new List<DPoint3d>();
+                                var leftWallDots = new List<DPoint3d>();
 
                                 // When bScope is false the two wall point lists are swapped, so
                                 // each wall's outward rotation below points away from the trench
                                 // interior.
                                 if (!bScope)
                                 {
-                                    mRightBoomDots.AddRange(leftCovertTopSurface);
-                                    mLeftBoomDots.AddRange(rightCovertTopSurface);
+                                    rightWallDots.AddRange(leftCovertTopSurface);
+                                    leftWallDots.AddRange(rightCovertTopSurface);
 
                                 }
                                 else
                                 {
-                                    mRightBoomDots.AddRange(rightCovertTopSurface);
-                                    mLeftBoomDots.AddRange(leftCovertTopSurface);
+                                    rightWallDots.AddRange(rightCovertTopSurface);
+                                    leftWallDots.AddRange(leftCovertTopSurface);
 
                                 }
 
                                 //左侧靠近在车站侧的墙底
 
-                                if (mRightBoomDots.Count > 1)
+                                if (rightWallDots.Count > 1)
                                 {
 
-                                    Element ele1 = KSJApplication.CreateLineElement1(mRightBoomDots);
+                                    Element ele1 = KSJApplication.CreateLineElement1(rightWallDots);
 
-                                    DVector3d vec = mRightBoomDots[1] - mRightBoomDots[0];
+                                    DVector3d vec = rightWallDots[1] - rightWallDots[0];
                                     vec.NormalizeInPlace();
                                     // The first segment's direction, rotated counter-clockwise,
                                     // fixes the outward side for the whole wall profile; it is not
                                     // recomputed on curves.
                                     DVector3d right = vec.Rotate90CCWXY();
 
-                                    DPoint3d ptF = mRightBoomDots.First();
+                                    DPoint3d ptF = rightWallDots.First();
                                     DPoint3d ptFB = DPoint3d.Add(ptF, right, coverWidth);
                                     // The wall profile is a rectangle one wall width wide and
                                     // wall_height deep, hanging below the top point.
@@ -408,12 +408,12 @@ namespace milavan.BIMDesign.Electric
                                         lineElements.Add(surface1);
                                         surface1.AddToModel();
 
-                                        LevelHandle level_chaoxiandichao = LevelUtil.FindLevelByName("变电所电缆沟");
-                                        if (level_chaoxiandichao != null)
-                                            KSJElementUtil.SetLevelToElement(level_chaoxiandichao, surface1);
+                                        LevelHandle level = LevelUtil.FindLevelByName("变电所电缆沟");
+                                        if (level != null)
+                                            KSJElementUtil.SetLevelToElement(level, surface1);
                                     }
                                     //左侧沟槽外侧盖板
-                                    ptF = mRightBoomDots.First();
+                                    ptF = rightWallDots.First();
                                     ptFB = DPoint3d.Add(ptF, right, coverWidth);
                                     // The strip above the wall top rises by cover_base_height and
                                     // is swept along the same wall line.
@@ -427,24 +427,24 @@ namespace milavan.BIMDesign.Electric
                                     {
                                         outerCoverSurface.AddToModel();
 
-                                        LevelHandle level_chaoxiandidiloudong = LevelUtil.FindLevelByName("变电所电缆沟");
-                                        if (level_chaoxiandidiloudong != null)
-                                            KSJElementUtil.SetLevelToElement(level_chaoxiandidiloudong, outerCoverSurface);
+                                        LevelHandle level = LevelUtil.FindLevelByName("变电所电缆沟");
+                                        if (level != null)
+                                            KSJElementUtil.SetLevelToElement(level, outerCoverSurface);
                                     }
                                 }
 
                                 //右侧靠近车站一侧的墙底
 
-                                if (mLeftBoomDots.Count > 1)
+                                if (leftWallDots.Count > 1)
                                 {
-                                    Element ele1 = KSJApplication.CreateLineElement1(mLeftBoomDots);
+                                    Element ele1 = KSJApplication.CreateLineElement1(leftWallDots);
 
-                                    DVector3d vec = mLeftBoomDots[1] - mLeftBoomDots[0];
+                                    DVector3d vec = leftWallDots[1] - leftWallDots[0];
                                     vec.NormalizeInPlace();
                                     // This side rotates clockwise, mirroring the counter-clockwise
                                     // turn used for the other wall.
                                     DVector3d right = vec.Rotate90CWXY();
-                                    DPoint3d ptF = mLeftBoomDots.First();
+                                    DPoint3d ptF = leftWallDots.First();
                                     DPoint3d ptFB = DPoint3d.Add(ptF, right, coverWidth);
                                     DPoint3d ptFB1 = ptFB + DPoint3d.FromXYZ(0, 0, -(double)ditchTubeModel.wall_height);
 
@@ -457,13 +457,13 @@ namespace milavan.BIMDesign.Electric
                                         lineElements.Add(surface1);
                                         surface1.AddToModel();
 
-                                        LevelHandle leveldichao = LevelUtil.FindLevelByName("变电所电缆沟");
-                                        if (leveldichao != null)
-                                            KSJElementUtil.SetLevelToElement(leveldichao, surface1);
+                                        LevelHandle level = LevelUtil.FindLevelByName("变电所电缆沟");
+                                        if (level != null)
+                                            KSJElementUtil.SetLevelToElement(level, surface1);
                                     }
 
                                     //右侧沟槽外侧盖板
-                                    ptF = mLeftBoomDots.First();
+                                    ptF = leftWallDots.First();
                                     ptFB = DPoint3d.Add(ptF, right, coverWidth);
                                     DPoint3d ptFTop = ptFB + DPoint3d.FromXYZ(0, 0, (double)ditchTubeModel.cover_base_height);
 
@@ -475,9 +475,9 @@ namespace milavan.BIMDesign.Electric
                                     {
                                         outerCoverSurface.AddToModel();
 
-                                        LevelHandle levelouce = LevelUtil.FindLevelByName("变电所电缆沟");
-                                        if (levelouce != null)
-                                            KSJElementUtil.SetLevelToElement(levelouce, outerCoverSurface);
+                                        LevelHandle level = LevelUtil.FindLevelByName("变电所电缆沟");
+                                        if (level != null)
+                                            KSJElementUtil.SetLevelToElement(level, outerCoverSurface);
                                     }
                                 }
 
@@ -502,7 +502,7 @@ namespace milavan.BIMDesign.Electric
 
                                     // A temporary alignment is built over the wall points so racks
                                     // can be placed by distance; it is deleted after the loop.
-                                    LinearEntity2dInPlan linearEntityRack = AlignmentUtil.CreateAlignmentByPointsAndElements(ActiveObjectSpace, Model, mRightBoomDots, "SubL", @"Alignment\Geom_Baseline");
+                                    LinearEntity2dInPlan linearEntityRack = AlignmentUtil.CreateAlignmentByPointsAndElements(ActiveObjectSpace, Model, rightWallDots, "SubL", @"Alignment\Geom_Baseline");
                                     var itemcout = 0;
                                     // Racks run from RackStartLeft in steps of RackDistLeft while
                                     // short of the alignment length; a step of zero or less places
@@ -517,8 +517,8 @@ namespace milavan.BIMDesign.Electric
                                             // the cell.
                                             itemcout += 1;
                                             DPoint3d pos = AlignmentUtil.GetPointAtThreeDSpace(linearEntityRack, distanceRack, 0);
-                                            var dAngl = 0.0;
-                                            LinearPoint linearpt = AlignmentUtil.GetLinearPointAtThreeDSpace(linearEntityRack, distanceRack, 0, out dAngl);
+                                            var z = 0.0;
+                                            LinearPoint linearpt = AlignmentUtil.GetLinearPointAtThreeDSpace(linearEntityRack, distanceRack, 0, out z);
 
                                             // The rack drops from the wall top by wall_height less
                                             // the install height, which puts it at
@@ -535,7 +535,7 @@ namespace milavan.BIMDesign.Electric
                                             {
                                                 // Ids and Codes are numbered per side and per
                                                 // trench, and name the trench.
-                                                Id = RailNavL3File.milavanCode + "-" + ditchModel.DitchNameNo + "-ZJL-" + itemcout.ToString(),
+                                                Id = fileObj.milavanCode + "-" + ditchModel.DitchNameNo + "-ZJL-" + itemcout.ToString(),
                                                 Classification = "电缆",
                                                 Code = ditchModel.DitchNameNo + "-L-" + itemcout.ToString(),
                                                 Name = "支架",
@@ -568,7 +568,7 @@ namespace milavan.BIMDesign.Electric
 
                                     double distanceRack = ditchModel.RackStartRight;
 
-                                    LinearEntity2dInPlan linearEntityRack = AlignmentUtil.CreateAlignmentByPointsAndElements(ActiveObjectSpace, Model, mLeftBoomDots, "SubR", @"Alignment\Geom_Baseline");
+                                    LinearEntity2dInPlan linearEntityRack = AlignmentUtil.CreateAlignmentByPointsAndElements(ActiveObjectSpace, Model, leftWallDots, "SubR", @"Alignment\Geom_Baseline");
 
                                     var itemcout = 0;
                                     while (distanceRack < linearEntityRack.PlanGeometry.Length)
@@ -579,8 +579,8 @@ namespace milavan.BIMDesign.Electric
                                         {
                                             itemcout += 1;
                                             DPoint3d pos = AlignmentUtil.GetPointAtThreeDSpace(linearEntityRack, distanceRack, 0);
-                                            var dAngl = 0.0;
-                                            LinearPoint linearpt = AlignmentUtil.GetLinearPointAtThreeDSpace(linearEntityRack, distanceRack, 0, out dAngl);
+                                            var z = 0.0;
+                                            LinearPoint linearpt = AlignmentUtil.GetLinearPointAtThreeDSpace(linearEntityRack, distanceRack, 0, out z);
                                             pos.Z -= ((double)ditchTubeModel.wall_height - ditchModel.install_height_right);
                                             MSUtil.Rotate(elementCell, RotationMode.AROUND_Z, DPoint3d.Zero, -Math.PI / 2 + linearpt.TangentDirection);
                                             MSUtil.Move(elementCell, pos);
@@ -588,7 +588,7 @@ namespace milavan.BIMDesign.Electric
 
                                             new ElectricPrjItemType(elementCell)
                                             {
-                                                Id = RailNavL3File.milavanCode + "-" + ditchModel.DitchNameNo + "-ZJR-" + itemcout.ToString(),
+                                                Id = fileObj.milavanCode + "-" + ditchModel.DitchNameNo + "-ZJR-" + itemcout.ToString(),
                                                 Classification = "电缆",
                                                 Code = ditchModel.DitchNameNo + "-R-" + itemcout.ToString(),
                                                 Name = "支架",
@@ -649,10 +649,10 @@ namespace milavan.BIMDesign.Electric
                                         // The inner sweep is subtracted from the outer one to
                                         // leave a hollow pipe; when either sweep fails that pipe
                                         // is skipped.
-                                        Element stubtract = KSJApplication.SolidSubtract(circleOut, circleInner);
-                                        if (stubtract != null)
+                                        Element pipe = KSJApplication.SolidSubtract(circleOut, circleInner);
+                                        if (pipe != null)
                                         {
-                                            stubtract.AddToModel();
+                                            pipe.AddToModel();
                                         }
                                     }
                                 }
@@ -695,7 +695,7 @@ namespace milavan.BIMDesign.Electric
         }
 
         //得到离线路偏移距离的坐标点 cx 沿线路中设计线前进方向 向左横偏为负值
-        private DPoint3d GetMovePoint(LinearEntity2dInPlan linearEntity2DInPlan, double cx,  string station, List<string> mainRouteCodes, string routeCode, ref double dAngle, double distace = 0.0)
+        private DPoint3d GetMovePoint(LinearEntity2dInPlan linearEntity2DInPlan, double cx,  string station, List<string> mainRouteCodes, string routeCode, ref double dAngle, double distance = 0.0)
         {
 
             var stationCode = mainRouteCodes.Find(x => x == routeCode);
@@ -746,10 +746,10 @@ namespace milavan.BIMDesign.Electric
             }
             //将偏距转换为线路时，再判断是向左偏还是向右偏
 
-            dis += distace;
+            dis += distance;
 
-            var dA = 0.0;
-            var lpt = AlignmentUtil.GetLinearPointAtThreeDSpace(linearEntity, dis, cx, out dA);
+            var z = 0.0;
+            var lpt = AlignmentUtil.GetLinearPointAtThreeDSpace(linearEntity, dis, cx, out z);
 
 
             dAngle = lpt.TangentDirection;

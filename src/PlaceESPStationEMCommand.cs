@@ -138,17 +138,15 @@ namespace milavan.BIMDesign.Electric
                 }
 
                 //查找正线路线
-                List<string> noMainRouteCodes = new List<string>();
+                List<string> infoList = new List<string>();
                 // Pairs each code with the name of its own route, so a route without a code
                 // shifts no other route's name.
                 foreach (string routeCode in routeCodesNum)
                 {
                     string routeName = routeModels.Find(x => x.milavanCode == routeCode).Name;
-                    bool mainRoute = false;
-                    // The flag is set true only when the route is not a main line, so "mainRoute"
-                    // actually marks connecting and depot lines.
+                    bool connectingRoute = false;
                     if (string.IsNullOrEmpty(mainRouteCode.Find(x => x == routeCode)))
-                        mainRoute = true;//该路线是出入场线或联系线
+                        connectingRoute = true;//该路线是出入场线或联系线
                         // This lookup and the rest of the loop body run for every route, because
                         // only the assignment above depends on the if.
                         LinearEntity2dInPlan routeLE = LinearEntityTools.GetLinearEntityFromName(routeName, this.Model) as LinearEntity2dInPlan;
@@ -181,19 +179,19 @@ namespace milavan.BIMDesign.Electric
                                         nameValue = System.IO.Path.GetFileName(model);
                                         model = System.IO.Path.GetDirectoryName(model);
                                         KSJCell.AttachLibrary(model);
-                                        Element ii = null;
+                                        Element baseCell = null;
                                         // With one foundation, it is left at the cell origin and
                                         // takes the equipment's station and offset. With more than
                                         // one, the foundations are spread across the equipment
                                         // width.
                                         if (elementModel.base_num == 1)
                                         {
-                                            ii = KSJCell.CreateCellFromLib(nameValue, DPoint3d.Zero, DMatrix3d.Identity, new DPoint3d(1, 1, 1), true, model);
-                                            if (ii != null)
+                                            baseCell = KSJCell.CreateCellFromLib(nameValue, DPoint3d.Zero, DMatrix3d.Identity, new DPoint3d(1, 1, 1), true, model);
+                                            if (baseCell != null)
                                             {
                                                 //添加至用于返回变电所其它模型的集合
-                                                elementModels.Add(ii);
-                                                new ElectricPrjItemType(ii)
+                                                elementModels.Add(baseCell);
+                                                new ElectricPrjItemType(baseCell)
                                                 {
                                                     Id = elementModel.equipment_code + "-基础",
                                                     Classification = "基础",
@@ -206,7 +204,7 @@ namespace milavan.BIMDesign.Electric
                                             else
                                             {
                                                 information = string.Format("编号为{0}设备在族库{1}无模型{2}", elementModel.equipment_code, model, nameValue);
-                                                noMainRouteCodes.Add(information);
+                                                infoList.Add(information);
                                             }
                                           
                                         }
@@ -219,15 +217,15 @@ namespace milavan.BIMDesign.Electric
                                             double disNum = width / (elementModel.base_num - 1);
                                             for (int i = 0; i < elementModel.base_num; i++)
                                             {
-                                                ii = KSJCell.CreateCellFromLib(nameValue, DPoint3d.Zero, DMatrix3d.Identity, new DPoint3d(1, 1, 1), true, model);
-                                                if (ii != null)
+                                                baseCell = KSJCell.CreateCellFromLib(nameValue, DPoint3d.Zero, DMatrix3d.Identity, new DPoint3d(1, 1, 1), true, model);
+                                                if (baseCell != null)
                                                 {
                                                     // Shifts each foundation along local X by minus half
                                                     // the width plus i gaps. For example, width 4 and
                                                     // spacing 2 give -2, 0 and 2.
-                                                    MSUtil.Move(ii, new DPoint3d(-width * 0.5 + i * disNum, 0));
-                                                    elementModels.Add(ii);
-                                                    new ElectricPrjItemType(ii)
+                                                    MSUtil.Move(baseCell, new DPoint3d(-width * 0.5 + i * disNum, 0));
+                                                    elementModels.Add(baseCell);
+                                                    new ElectricPrjItemType(baseCell)
                                                     {
                                                         Id = elementModel.equipment_code + "基础" + (i + 1).ToString(),
                                                         Classification = "基础",
@@ -240,7 +238,7 @@ namespace milavan.BIMDesign.Electric
                                                 else
                                                 {
                                                     information = string.Format("编号为{0}设备在族库{1}无模型{2}", elementModel.equipment_code, model, nameValue);
-                                                    noMainRouteCodes.Add(information);
+                                                    infoList.Add(information);
                                                 }
                                             }
                                         }
@@ -254,7 +252,7 @@ namespace milavan.BIMDesign.Electric
                                     if (cell == null)
                                     {
                                         information = string.Format("{0}号设备在族库{1}无设备model名称{2}", elementModel.equipment_code, typeValue, nameValue);
-                                        noMainRouteCodes.Add(information);
+                                        infoList.Add(information);
                                     }
                                     else
                                     {
@@ -284,7 +282,7 @@ namespace milavan.BIMDesign.Electric
                                         DPoint3d dpoint = DPoint3d.Zero;
                                         // Main lines use the station and offset directly. Other
                                         // routes are resolved against a main line in GetMovePoint.
-                                        if (!mainRoute)
+                                        if (!connectingRoute)
                                         {
                                             station = StationEquationTools.GetDistanceFromStationString(routeLE, elementModel.equipment_station);
                                             direction = AlignmentUtil.GetLinearPointAtThreeDSpace(routeLE, station, elementModel.equipment_offset, out double z).TangentDirection;
@@ -314,8 +312,8 @@ namespace milavan.BIMDesign.Electric
 
                         }
                     }
-                if (noMainRouteCodes.Count > 0)
-                    MessageBox.Show(string.Join("\r\n", noMainRouteCodes));
+                if (infoList.Count > 0)
+                    MessageBox.Show(string.Join("\r\n", infoList));
                 KSJKeyIn.KeyIn("EBDCmd FitAllView");
             }
             catch (Exception e)
@@ -330,7 +328,7 @@ namespace milavan.BIMDesign.Electric
         /// from the first main line and a non-negative offset from the second, or from the first
         /// when there is only one. Both the station and the offset are converted to that main line.
         /// </summary>
-        DPoint3d GetMovePoint(LinearEntity2dInPlan linearEntity2DInPlan, double cx, string station, List<string> mainRouteCodes, string routeCode, ref double dAngle, double distace = 0)
+        DPoint3d GetMovePoint(LinearEntity2dInPlan linearEntity2DInPlan, double cx, string station, List<string> mainRouteCodes, string routeCode, ref double dAngle, double distance = 0)
         {
             #region 计算偏移量
             string tt = mainRouteCodes.Find(x => x == routeCode);
@@ -369,7 +367,7 @@ namespace milavan.BIMDesign.Electric
                 }
             }
             // Adds an optional shift along the station, which is 0 by default.
-            cm += distace;
+            cm += distance;
             #endregion
             double zx = 0;
             LinearPoint linearPointMain = AlignmentUtil.GetLinearPointAtThreeDSpace(routeMain, cm, cx, out zx);
