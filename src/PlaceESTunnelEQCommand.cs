@@ -84,10 +84,10 @@ namespace milavan.BIMDesign.Electric
                 // The "as" cast leaves a null entry in the list for any base model that is not a
                 // TunnelModel.
                 milavanModels.ForEach(x => tunnelModels.Add(x as TunnelModel));
-                foreach(var milavanModel in tunnelModels)
+                foreach(var tunnelModel in tunnelModels)
                 {
                     //获取路线名称
-                    string sAlignment = GetRoute(milavanModel.RouteCode);
+                    string sAlignment = GetRoute(tunnelModel.RouteCode);
                     // A missing route or alignment skips just that tunnel.
                     if (string.IsNullOrEmpty(sAlignment))
                         continue;
@@ -100,15 +100,15 @@ namespace milavan.BIMDesign.Electric
                     }
                     //放置设备
                     ESTunnelModel eSTunnelModel = new ESTunnelModel();
-                    List<ESTunnelModel> eSTunnelModels = eSTunnelModel.GetESTunnelModel(milavanModel.Tunnel.tunnel_code);
+                    List<ESTunnelModel> eSTunnelModels = eSTunnelModel.GetESTunnelModel(tunnelModel.Tunnel.tunnel_code);
                     foreach (ESTunnelModel model in eSTunnelModels)
                     {
-                        int i = -1;
+                        int side = -1;
                         // LeftRight 2 places equipment at a positive offset. Any other value
                         // places it at a negative offset.
                         if (model.LeftRight == 2)
                         {
-                            i = 1;
+                            side = 1;
                         }
                         {
                             double z = 0;
@@ -116,8 +116,8 @@ namespace milavan.BIMDesign.Electric
                             DPoint3d pt = DPoint3d.Zero;
                             // Lateral offset is InsideDepth plus a fixed 6.9, with the sign set by
                             // side. For example, a depth of 1.1 on side 2 gives +8.0.
-                            double a = AlignmentUtil.GetLinearPointAtThreeDSpace(routeMain, station, (model.InsideDepth + 6.9) * i, out z).TangentDirection;
-                            pt = AlignmentUtil.GetLinearPointAtThreeDSpace(routeMain, station, (model.InsideDepth + 6.9) * i, out z).Coordinates;
+                            double angle = AlignmentUtil.GetLinearPointAtThreeDSpace(routeMain, station, (model.InsideDepth + 6.9) * side, out z).TangentDirection;
+                            pt = AlignmentUtil.GetLinearPointAtThreeDSpace(routeMain, station, (model.InsideDepth + 6.9) * side, out z).Coordinates;
                             // The elevation comes from the out parameter, not from the 2D
                             // coordinates.
                             pt.Z = z;
@@ -138,7 +138,7 @@ namespace milavan.BIMDesign.Electric
                                     // adds.
                                     element.AddToModel();
                                     // The tangent direction plus EquipmentRotation, given in degrees.
-                                    MSUtil.Rotate(element, RotationMode.AROUND_Z, DPoint3d.Zero, a + model.EquipmentRotation * Math.PI / 180);
+                                    MSUtil.Rotate(element, RotationMode.AROUND_Z, DPoint3d.Zero, angle + model.EquipmentRotation * Math.PI / 180);
                                     MSUtil.Move(element, pt);
                                 }
                                 else
@@ -157,7 +157,7 @@ namespace milavan.BIMDesign.Electric
                                 {
                                     pt.Z = z + model.InstHeight * 0.001;
                                     element.AddToModel();
-                                    MSUtil.Rotate(element, RotationMode.AROUND_Z, DPoint3d.Zero, a + model.EquipmentRotation * Math.PI / 180);
+                                    MSUtil.Rotate(element, RotationMode.AROUND_Z, DPoint3d.Zero, angle + model.EquipmentRotation * Math.PI / 180);
                                     MSUtil.Move(element, pt);
                                 }
                                 else

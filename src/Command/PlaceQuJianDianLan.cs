@@ -328,15 +328,15 @@ namespace milavan.BIMDesign.Electric.Command
         }
         private void SetDianL(ref DLDianLanSeg seg, DPoint3d before, DPoint3d after, List<Corridor> all)
         {
-            string topLine = "power_l";
-            string UnRoutline = "power_r";
+            string leftLine = "power_l";
+            string rightLine = "power_r";
             List<DPoint3d> pts = new List<DPoint3d>();
             if (!seg.GuoDuDuan)
             {
-                var txNme = topLine;
+                var txNme = leftLine;
                 if (!seg.SL)
                 {
-                    txNme = UnRoutline;
+                    txNme = rightLine;
                 }
                 var plan = LinearEntityTools.GetLinearEntityFromName(seg.SrouteName, Model) as LinearEntity2dInPlan;
                 var cors = GetCorsfromRouteName(all, seg.SrouteName);
@@ -487,18 +487,18 @@ namespace milavan.BIMDesign.Electric.Command
         /// </summary>
         private Element GetEl(DLDianLan dianl, List<Corridor> all)
         {
-            string topLine = "comm_l";
-            string UnRoutline = "comm_r";
+            string leftLine = "comm_l";
+            string rightLine = "comm_r";
             List<DPoint3d> pts = new List<DPoint3d>();
             if (!dianl.GuaiWan)
             {
-                var txNme = topLine;
+                var txNme = leftLine;
 
                 foreach (var seg in dianl.segs)
                 {
                     if (!seg.SL)
                     {
-                        txNme = UnRoutline;
+                        txNme = rightLine;
                     }
                     var plan = LinearEntityTools.GetLinearEntityFromName(seg.SrouteName, Model) as LinearEntity2dInPlan;
                     //一个H 有时候会有多个
@@ -522,11 +522,11 @@ namespace milavan.BIMDesign.Electric.Command
                 int sCount = 0;
                 foreach (var seg in dianl.segs)
                 {
-                    var txNme = topLine;
+                    var txNme = leftLine;
 
                     if (!seg.SL)
                     {
-                        txNme = UnRoutline;
+                        txNme = rightLine;
                     }
                     List<DPoint3d> pps = new List<DPoint3d>();
                     var plan = LinearEntityTools.GetLinearEntityFromName(seg.SrouteName, Model) as LinearEntity2dInPlan;
@@ -578,8 +578,8 @@ namespace milavan.BIMDesign.Electric.Command
             // segment that starts at the last point of the segment before it. Duplicates there
             // would put zero-length edges into the line.
             pts = pts.Distinct().ToList();
-            var lele = KSJApplication.CreateLineElement1(pts);
-            els.Add(lele);
+            var lineElement = KSJApplication.CreateLineElement1(pts);
+            els.Add(lineElement);
             ///创建涵管
             List<DPoint3d> tgpts = new List<DPoint3d>();
             TaoGaunData taogan = null;
@@ -620,9 +620,9 @@ namespace milavan.BIMDesign.Electric.Command
                     // Each element is tagged with the cable code. This includes the duct pipes, so
                     // they can be found together with the cable they protect.
                     fele.SetLineWeightColorStyle(2, 3, -1);
-                    CommunicationPrjItemType ee = new CommunicationPrjItemType(fele);
-                    ee.Code = dianl.DianLanCode;
-                    ee.Attach();
+                    CommunicationPrjItemType itemType = new CommunicationPrjItemType(fele);
+                    itemType.Code = dianl.DianLanCode;
+                    itemType.Attach();
                     fele.AddToModel();
                 }
             }

@@ -132,11 +132,11 @@ namespace milavan.BIMDesign.Electric.Command
         string path;
         string modeName;
         this.GetpathAndModel(data.base_model, out path, out modeName);
-        string str = EBDSystem.Instance.DgnlibTempaltePath + "\\" + path;
-        KSJCell.AttachLibrary(str);        
+        string libraryPath = EBDSystem.Instance.DgnlibTempaltePath + "\\" + path;
+        KSJCell.AttachLibrary(libraryPath);        
         // The cell is created at the origin with identity rotation and unit scale, then moved and
         // rotated into place below.
-        Element cmsheBi = KSJCell.CreateCellFromLib(modeName, DPoint3d.Zero, DMatrix3d.Identity, new DPoint3d(1.0, 1.0, 1.0), true, str);
+        Element baseCell = KSJCell.CreateCellFromLib(modeName, DPoint3d.Zero, DMatrix3d.Identity, new DPoint3d(1.0, 1.0, 1.0), true, libraryPath);
         double distanceFromStationString = StationEquationTools.GetDistanceFromStationString(entity, data.equipment_station);
         double AltitudeOfAlignment;
         // offset_distance, altitude, relative_altitude and angle_with_route are nullable. A null
@@ -154,28 +154,28 @@ namespace milavan.BIMDesign.Electric.Command
           origin.Z = data.altitude.Value;
         
 	  
-        MSUtil.Move(cmsheBi, origin);
+        MSUtil.Move(baseCell, origin);
         // angle_with_route is in degrees and is turned into radians here: 90 gives π/2 ≈ 1.5708.
         // The rotation is about the placed origin, so it must come after the move.
-        MSUtil.Rotate(cmsheBi, RotationMode.AROUND_Z, origin, data.angle_with_route.Value * Math.PI / 180.0);
-        if (cmsheBi != null)
+        MSUtil.Rotate(baseCell, RotationMode.AROUND_Z, origin, data.angle_with_route.Value * Math.PI / 180.0);
+        if (baseCell != null)
         {
-          new ElectricPrjItemType(cmsheBi)
+          new ElectricPrjItemType(baseCell)
           {
             Code = data.equipment_code
           }.Attach();
-          cmsheBi.AddToModel();
+          baseCell.AddToModel();
         }
         // The equipment is placed at the base cell's "P0" point, so the base must be moved and
         // rotated before this line.
-        DPoint3d origin1 = MSUtil.GetBasePointOfCellByCellName(cmsheBi, "P0");
+        DPoint3d origin1 = MSUtil.GetBasePointOfCellByCellName(baseCell, "P0");
         string path1;
         string modeName1;
         this.GetpathAndModel(data.equipment_model, out path1, out modeName1);
 
-        string str1 = EBDSystem.Instance.DgnlibTempaltePath + "\\" + path1;
-        KSJCell.AttachLibrary(str1);
-        Element cell = KSJCell.CreateCellFromLib(modeName1, DPoint3d.Zero, DMatrix3d.Identity, new DPoint3d(1.0, 1.0, 1.0), true, str1);
+        string libraryPath1 = EBDSystem.Instance.DgnlibTempaltePath + "\\" + path1;
+        KSJCell.AttachLibrary(libraryPath1);
+        Element cell = KSJCell.CreateCellFromLib(modeName1, DPoint3d.Zero, DMatrix3d.Identity, new DPoint3d(1.0, 1.0, 1.0), true, libraryPath1);
         MSUtil.Move(cell, origin1);
         // The equipment is turned about P0 by the same angle as the base, so the two stay aligned.
         MSUtil.Rotate(cell, RotationMode.AROUND_Z, origin1, data.angle_with_route.Value * Math.PI / 180.0);
@@ -191,12 +191,12 @@ namespace milavan.BIMDesign.Electric.Command
       }
       else
       {
-        string str1;
+        string path;
         string modeName;
-        this.GetpathAndModel(data.equipment_model, out str1, out modeName);
-        string str2 = EBDSystem.Instance.DgnlibTempaltePath + "\\" + str1;
-        KSJCell.AttachLibrary(str2);
-        Element cell = KSJCell.CreateCellFromLib(modeName, DPoint3d.Zero, DMatrix3d.Identity, new DPoint3d(1.0, 1.0, 1.0), true, str2);
+        this.GetpathAndModel(data.equipment_model, out path, out modeName);
+        string libraryPath = EBDSystem.Instance.DgnlibTempaltePath + "\\" + path;
+        KSJCell.AttachLibrary(libraryPath);
+        Element cell = KSJCell.CreateCellFromLib(modeName, DPoint3d.Zero, DMatrix3d.Identity, new DPoint3d(1.0, 1.0, 1.0), true, libraryPath);
         double distanceFromStationString = StationEquationTools.GetDistanceFromStationString(entity, data.equipment_station);
         double AltitudeOfAlignment;
         LinearPoint linearPointAtThreeDspace = AlignmentUtil.GetLinearPointAtThreeDSpace(entity, distanceFromStationString, data.offset_distance.Value, out AltitudeOfAlignment);
