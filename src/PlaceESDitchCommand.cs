@@ -208,7 +208,7 @@ namespace milavan.BIMDesign.Electric
                         }
                     }
 
-                    List<DPoint3d> pointss = new List<DPoint3d>();
+                    List<DPoint3d> leftPathPoints = new List<DPoint3d>();
                     List<LinearElement> linearss = new List<LinearElement>();
                     for (int i = 0; i < leftPoint3ds.Count - 1; i++)
                     {
@@ -226,7 +226,7 @@ namespace milavan.BIMDesign.Electric
                                     hand = Hand.Right;
 
                                 CircularArc aCircularArc = CircularArc.Create4(leftPoint3ds[i], leftPoint3ds[i + 1], r, hand);
-                                pointss.AddRange(aCircularArc.StrokeByStep(0.1, StrokingByStepMethod.ByIncrement).GetVertices().ToList());
+                                leftPathPoints.AddRange(aCircularArc.StrokeByStep(0.1, StrokingByStepMethod.ByIncrement).GetVertices().ToList());
 
                                 // The left arc is always stroked into the trench outline, but it
                                 // is added to linearss only when the first left node lies above or
@@ -240,8 +240,8 @@ namespace milavan.BIMDesign.Electric
                             else
                             {
                                 Line aLine = new Line(leftPoint3ds[i], leftPoint3ds[i + 1]);
-                                pointss.Add(leftPoint3ds[i]);
-                                pointss.Add(leftPoint3ds[i + 1]);
+                                leftPathPoints.Add(leftPoint3ds[i]);
+                                leftPathPoints.Add(leftPoint3ds[i + 1]);
 
                                 if (!(leftPoint3ds[0].Y > rightPoint3ds[0].Y || leftPoint3ds[0].X > rightPoint3ds[0].X))
                                     continue;
@@ -253,9 +253,9 @@ namespace milavan.BIMDesign.Electric
                     // Adjacent arcs and lines share end points, so Distinct removes the repeated
                     // vertex at each joint; it also removes any other exact repeat, which would
                     // drop a vertex from a path that crosses itself at a node.
-                    pointss = pointss.Distinct().ToList();
+                    leftPathPoints = leftPathPoints.Distinct().ToList();
 
-                    List<DPoint3d> new2DPoint3ds = new List<DPoint3d>();
+                    List<DPoint3d> rightPathPoints = new List<DPoint3d>();
                     for (int i = 0; i < rightPoint3ds.Count - 1; i++)
                     {
                         string[] strs = rightRs[i].Split(new char[] { '~' });
@@ -272,7 +272,7 @@ namespace milavan.BIMDesign.Electric
                                     hand = Hand.Right;
 
                                 CircularArc aCircularArc = CircularArc.Create4(rightPoint3ds[i], rightPoint3ds[i + 1], r, hand);
-                                new2DPoint3ds.AddRange(aCircularArc.StrokeByStep(0.1, StrokingByStepMethod.ByIncrement).GetVertices().ToList());
+                                rightPathPoints.AddRange(aCircularArc.StrokeByStep(0.1, StrokingByStepMethod.ByIncrement).GetVertices().ToList());
 
                                 // The right side uses the mirror test, so a segment reaches
                                 // linearss from only one side of the ditch; when both first nodes
@@ -285,8 +285,8 @@ namespace milavan.BIMDesign.Electric
                             else
                             {
                                 Line aLine = new Line(rightPoint3ds[i], rightPoint3ds[i + 1]);
-                                new2DPoint3ds.Add(rightPoint3ds[i]);
-                                new2DPoint3ds.Add(rightPoint3ds[i + 1]);
+                                rightPathPoints.Add(rightPoint3ds[i]);
+                                rightPathPoints.Add(rightPoint3ds[i + 1]);
 
                                 if (!(leftPoint3ds[0].Y < rightPoint3ds[0].Y || leftPoint3ds[0].X < rightPoint3ds[0].X))
                                     continue;
@@ -295,10 +295,10 @@ namespace milavan.BIMDesign.Electric
                             }
                         }
                     }
-                    new2DPoint3ds = new2DPoint3ds.Distinct().ToList();
+                    rightPathPoints = rightPathPoints.Distinct().ToList();
 
-                    LineString3d lineString3d = LineString3d.Create1(pointss.ToArray());
-                    LineString3d lineString3d2 = LineString3d.Create1(new2DPoint3ds.ToArray());
+                    LineString3d lineString3d = LineString3d.Create1(leftPathPoints.ToArray());
+                    LineString3d lineString3d2 = LineString3d.Create1(rightPathPoints.ToArray());
 
                     //偏移
                     LinearElement firstLinear = lineString3d.GetOffsetElement(-0.22);
@@ -336,15 +336,15 @@ namespace milavan.BIMDesign.Electric
                     if (beginLeft)
                     {
                         //首段的端面
-                        DVector3d directS = (pointss[1] - pointss[0]);
+                        DVector3d directS = (leftPathPoints[1] - leftPathPoints[0]);
                         // The direction is flipped when the path runs in -X or -Y, as for the
-                        // walls; the second condition repeats pointss[0] through First().
-                        if (pointss[1].X < pointss[0].X || 
-                            pointss[1].Y < pointss.First().Y)
-                            directS = pointss[0] - pointss[1];
+                        // walls; the second condition repeats leftPathPoints[0] through First().
+                        if (leftPathPoints[1].X < leftPathPoints[0].X || 
+                            leftPathPoints[1].Y < leftPathPoints.First().Y)
+                            directS = leftPathPoints[0] - leftPathPoints[1];
                         directS.NormalizeInPlace(); //纵向方向
                         DVector3d directR = directS.Rotate90CCWXY();//横向方向
-                        DPoint3d basePoint = pointss.First();
+                        DPoint3d basePoint = leftPathPoints.First();
                         // The end face starts at the bottom of the base slab and is widened by
                         // 0.12 on each side, the wall thickness used for the side walls.
                         basePoint.Z = basePoint.Z - (ditchType.wall_height.Value + ditchType.baseboard_thickness.Value);
@@ -362,7 +362,7 @@ namespace milavan.BIMDesign.Electric
                         DPoint3d tPoint2 = DPoint3d.Add(tPoint3, -directR, 0.12 * 2 + ditchType.inside_width); 
                         DPoint3d tPoint4 = DPoint3d.Add(tPoint2, DVector3d.UnitZ, -w); 
 
-                        DPoint3d tPoint5 = pointss[0];
+                        DPoint3d tPoint5 = leftPathPoints[0];
                         // The end face is swept 0.12 back past the first node, so it forms a cap
                         // one wall thick beyond the trench.
                         DPoint3d tPoint6 = DPoint3d.Add(tPoint5, directS, -0.12);
@@ -384,15 +384,15 @@ namespace milavan.BIMDesign.Electric
                     if (beginRight)
                     {
                         //尾段的端面
-                        DVector3d directS = pointss.Last() - pointss[pointss.Count - 2];
+                        DVector3d directS = leftPathPoints.Last() - leftPathPoints[leftPathPoints.Count - 2];
                         // This flip test reads the first two points, not the last two, so the tail
                         // face follows the same orientation rule as the head face and the walls.
-                        if (pointss[1].X < pointss[0].X ||
-                            pointss[1].Y < pointss.First().Y)
-                            directS = pointss[pointss.Count - 2] - pointss.Last();
+                        if (leftPathPoints[1].X < leftPathPoints[0].X ||
+                            leftPathPoints[1].Y < leftPathPoints.First().Y)
+                            directS = leftPathPoints[leftPathPoints.Count - 2] - leftPathPoints.Last();
                         directS.NormalizeInPlace(); //纵向方向
                         DVector3d directR = directS.Rotate90CCWXY();//横向方向
-                        DPoint3d basePoint = pointss.Last();
+                        DPoint3d basePoint = leftPathPoints.Last();
                         basePoint.Z = basePoint.Z - (ditchType.wall_height.Value + ditchType.baseboard_thickness.Value);
                         basePoint = DPoint3d.Add(basePoint, directR, 0.12);
 
@@ -403,7 +403,7 @@ namespace milavan.BIMDesign.Electric
                         DPoint3d tPoint2 = DPoint3d.Add(tPoint3, -directR, 0.12 * 2 + ditchType.inside_width);
                         DPoint3d tPoint4 = DPoint3d.Add(tPoint2, DVector3d.UnitZ, -w);
 
-                        DPoint3d tPoint5 = pointss.Last();
+                        DPoint3d tPoint5 = leftPathPoints.Last();
                         // The tail face is swept 0.12 past the last node along directS, outward
                         // from the trench.
                         DPoint3d tPoint6 = DPoint3d.Add(tPoint5, directS, 0.12);
@@ -424,21 +424,21 @@ namespace milavan.BIMDesign.Electric
 
                     // A sweep path needs at least two points, so no left wall or cover is built
                     // for a single node.
-                    if (pointss.Count > 1)
+                    if (leftPathPoints.Count > 1)
                     {
-                        Element pathElement = KSJApplication.CreateLineElement1(pointss);
-                        DVector3d directS = pointss[1] - pointss[0]; //纵向方向
+                        Element pathElement = KSJApplication.CreateLineElement1(leftPathPoints);
+                        DVector3d directS = leftPathPoints[1] - leftPathPoints[0]; //纵向方向
                         // The third condition repeats the second, so the flip happens when the
                         // path starts toward -X or -Y.
-                        if (pointss[1].X < pointss[0].X ||
-                            pointss[1].Y < pointss[0].Y || 
-                            pointss[1].Y < pointss.First().Y)
-                            directS = pointss[0] - pointss[1];
+                        if (leftPathPoints[1].X < leftPathPoints[0].X ||
+                            leftPathPoints[1].Y < leftPathPoints[0].Y || 
+                            leftPathPoints[1].Y < leftPathPoints.First().Y)
+                            directS = leftPathPoints[0] - leftPathPoints[1];
                         directS.NormalizeInPlace();
                         DVector3d directR = directS.Rotate90CCWXY(); //横向方向
 
                         //第一段
-                        DPoint3d basePoint1 = pointss.First();
+                        DPoint3d basePoint1 = leftPathPoints.First();
                         DPoint3d tPoint = DPoint3d.Add(basePoint1, directR, 0.12);
                         // The wall profile is a 0.12 wide band from the node level down by
                         // wall_height, offset toward directR.
@@ -479,20 +479,20 @@ namespace milavan.BIMDesign.Electric
                         }
                     }
 
-                    if (new2DPoint3ds.Count > 1)
+                    if (rightPathPoints.Count > 1)
                     {
-                        Element endPointE = KSJApplication.CreateLineElement1(new2DPoint3ds);
-                        DVector3d directS = new2DPoint3ds[1] - new2DPoint3ds[0]; //纵向方向
-                        if (new2DPoint3ds[1].X < new2DPoint3ds[0].X ||
-                            new2DPoint3ds[1].Y < new2DPoint3ds.First().Y)
-                            directS = new2DPoint3ds[0] - new2DPoint3ds[1];
+                        Element endPointE = KSJApplication.CreateLineElement1(rightPathPoints);
+                        DVector3d directS = rightPathPoints[1] - rightPathPoints[0]; //纵向方向
+                        if (rightPathPoints[1].X < rightPathPoints[0].X ||
+                            rightPathPoints[1].Y < rightPathPoints.First().Y)
+                            directS = rightPathPoints[0] - rightPathPoints[1];
                         directS.NormalizeInPlace();
                         // The right side turns clockwise where the left turns counter-clockwise,
                         // so each wall is offset toward its own side of the ditch.
                         DVector3d directR = directS.Rotate90CWXY(); //横向方向
 
                         //右侧
-                        DPoint3d basePoint1 = new2DPoint3ds.First();
+                        DPoint3d basePoint1 = rightPathPoints.First();
                         DPoint3d tPoint = DPoint3d.Add(basePoint1, directR, 0.12);
                         DPoint3d tPoint1 = tPoint + DPoint3d.FromXYZ(0, 0, -ditchType.wall_height.Value);
 
@@ -545,7 +545,7 @@ namespace milavan.BIMDesign.Electric
                         KSJCell.AttachLibrary(defaultLibrary);
                         double len = ditchModel.RackStartLeft;
 
-                        LinearEntity2dInPlan aLine = AlignmentUtil.CreateAlignmentByPointsAndElements(base.ActiveObjectSpace, base.Model, pointss, "SubL", @"Alignment\Geom_Baseline");
+                        LinearEntity2dInPlan aLine = AlignmentUtil.CreateAlignmentByPointsAndElements(base.ActiveObjectSpace, base.Model, leftPathPoints, "SubL", @"Alignment\Geom_Baseline");
                         int c = 0;
                         // Racks are placed from the start offset every RackDistLeft until the
                         // alignment length is reached; for example, a start of 0.5, step 1.0 and
@@ -566,8 +566,8 @@ namespace milavan.BIMDesign.Electric
                                 // The quarter-turn direction depends on which way the path runs
                                 // overall, so the rack faces into the trench whatever the drawing
                                 // order of the nodes.
-                                if (pointss.Last().X < pointss.First().X ||
-                                    (pointss.Last().Y > pointss.First().Y))
+                                if (leftPathPoints.Last().X < leftPathPoints.First().X ||
+                                    (leftPathPoints.Last().Y > leftPathPoints.First().Y))
                                     MSUtil.Rotate(element2, RotationMode.AROUND_Z, DPoint3d.Zero, -Math.PI / 2 + point3D.TangentDirection);
                                 else
                                 {
@@ -610,7 +610,7 @@ namespace milavan.BIMDesign.Electric
                         double len = ditchModel.RackStartRight;
 
                         LinearEntity2dInPlan aLine = AlignmentUtil.CreateAlignmentByPointsAndElements(base.ActiveObjectSpace, base.Model,
-                            new2DPoint3ds, "SubR", @"Alignment\Geom_Baseline");
+                            rightPathPoints, "SubR", @"Alignment\Geom_Baseline");
                         int c = 0;
                         while (len < aLine.PlanGeometry.Length)
                         {
@@ -623,8 +623,8 @@ namespace milavan.BIMDesign.Electric
                                 double d = 0;
                                 LinearPoint point3D = AlignmentUtil.GetLinearPointAtThreeDSpace(aLine, len, 0, out d);
                                 point.Z -= ditchType.wall_height.Value - ditchModel.install_height_right;  //支架的中心面到底板的距离
-                                if (new2DPoint3ds.Last().X < new2DPoint3ds.First().X ||
-                                    (new2DPoint3ds.Last().Y > new2DPoint3ds.First().Y))
+                                if (rightPathPoints.Last().X < rightPathPoints.First().X ||
+                                    (rightPathPoints.Last().Y > rightPathPoints.First().Y))
                                     MSUtil.Rotate(element2, RotationMode.AROUND_Z, DPoint3d.Zero, -Math.PI / 2 + point3D.TangentDirection);
                                 else
                                 {
@@ -655,11 +655,11 @@ namespace milavan.BIMDesign.Electric
                     #endregion
 
                     List<DPoint3d> allGroundPoint3ds = new List<DPoint3d>();
-                    allGroundPoint3ds.AddRange(pointss);
-                    // The right points are reversed in place to close the outline; new2DPoint3ds
+                    allGroundPoint3ds.AddRange(leftPathPoints);
+                    // The right points are reversed in place to close the outline; rightPathPoints
                     // is not used again afterwards, so this does not affect the racks above.
-                    new2DPoint3ds.Reverse();
-                    allGroundPoint3ds.AddRange(new2DPoint3ds);
+                    rightPathPoints.Reverse();
+                    allGroundPoint3ds.AddRange(rightPathPoints);
 
                     //接地槽暂时不考虑第一段和尾段
                     DPoint3d firstPointGround = allGroundPoint3ds[0];
